@@ -1,0 +1,573 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Neodynamic.SDK.BarcodeReader;
+
+internal sealed class Code128Decoder : BarcodeDecoder
+{
+    //fields
+    int[] CODE_TABLE_C;
+    int[] CODE_TABLE_B;
+    int[] CODE_TABLE_A;
+
+    string[] CODE_SELECTORS;
+    int[] CODE_SELECTORS_VALUES;
+
+    bool enableExtendedMode;
+    bool enableGS1Mode;
+    int minSymbolLength;
+
+    internal override string[] Decode(ScanLine b1, 
+                                    byte[] hintDirections,
+                                    BarcodeReaderHints decodingHints,
+                                    out Symbology barcodeType)
+    {
+        // The fields are read before they are set in this method, so the symbology depends on how
+        // this instance was set up before the call.
+        barcodeType = this.enableGS1Mode ? Symbology.GS1_128 : Symbology.Code128;
+        this.minSymbolLength = decodingHints.Code128MinSymbolLength;
+
+        List<string> results = new List<string>();
+
+        int whiteLength = 0;
+        BarRun rowEl;
+
+        int idxInRow = 0;
+        string r = null;
+
+        int endOffset = 0;
+
+        byte offsetDirection = 1;
+
+        int hintDirectionsLength = hintDirections.Length;
+
+        if (hintDirectionsLength == 1)
+        {
+            offsetDirection = hintDirections[0];
+        }
+
+
+        if (offsetDirection == 1 && b1.IsInverted())
+        {
+            b1.Invert();                
+        }
+        else if (offsetDirection == 2 && b1.IsInverted() == false)
+        {
+            b1.Invert();                
+        }
+
+        
+        do
+        {
+            rowEl = b1.NextRunAfter(idxInRow, out whiteLength, out idxInRow);
+
+            //skip rows without any detectable barcodes
+            if (rowEl.startPosition == -1 || whiteLength < (this.minSymbolLength + 3) * 3)
+            {
+                if (offsetDirection == 1 && hintDirectionsLength == 2)
+                {
+                    offsetDirection += 1;
+                    b1.Invert();
+                    idxInRow = 0;
+                }
+                else
+                {
+                    break;
+                }
+
+            }
+            else
+            {
+                r = tryDecode(ref b1, idxInRow, out endOffset);
+
+                if (r != null && r.Length >= this.minSymbolLength)
+                {
+                    results.Add(r);
+                    idxInRow = endOffset;
+                }
+                else
+                {
+                    idxInRow++;
+                }
+
+            }
+        } while (offsetDirection <= 2);
+
+        return results.ToArray();
+
+    }
+
+    string tryDecode(ref ScanLine row, int offset, out int end)
+    {
+        
+        end = offset;
+
+        int totalRowElements = row.Runs().Count;
+        
+        BarRun el;
+
+        int patternState = 0; 
+
+        List<int> rowWidths = new List<int>();
+
+        int cc = -1;
+
+        List<int> codeWidths = new List<int>();
+
+        bool startFound = false;
+        bool checkFound = false;
+
+        for (int i = offset; i < totalRowElements; i++)
+        {
+            el = row.Runs()[i];
+
+            //6th element of the pattern or the last element of the pattern is tested
+            if (patternState == 6 || (patternState == 5 && i == totalRowElements - 1))
+            {
+                //if this is the last element of the row, we add its width even if we did not ended the sequence
+                if (patternState == 5 && i == totalRowElements - 1)
+                {
+                    rowWidths.Add(el.width);
+                }
+                
+                //get the Cc (Character value) that is encoded in this pattern
+                cc = ComputeCc(rowWidths.ToArray());
+                if (cc < 0)
+                {
+                    break;
+                }
+                codeWidths.Add(cc);
+                
+                //set the start characters found
+                if (startFound == false)
+                {
+                    if (cc == 103 || cc == 104 || cc == 105)
+                    {
+                        startFound = true;
+                    }
+                }
+                
+                //set the stop character found
+                if (checkFound == false)
+                {
+                    if (cc == 106)
+                    {
+                        checkFound = true;
+                    }
+                }
+
+
+                rowWidths.Clear();
+                patternState = 0;
+            }
+
+            rowWidths.Add(el.width);
+            patternState += 1;
+
+        }
+
+        int codeLen = codeWidths.Count;
+
+        // ComputeCc failures stop the loop before they are added, so the list never holds -1.
+        bool failed = codeWidths.IndexOf(-1) >= 0;
+        if (failed == false)
+        {
+            
+            if (startFound)
+            {
+                if (checkFound && codeLen > 3)
+                {
+                    List<int> arrTemp = new List<int>();
+                    startFound = false;
+                    checkFound = false;
+                    int validatedCodeWeight = 6;
+                    for (int i = 0; i < codeLen; i++)
+                    {
+                        cc = codeWidths[i];
+                        if (startFound == false)
+                        {
+                            if (cc == 103 || cc == 104 || cc == 105)
+                            {
+                                arrTemp.Add(cc);
+                                startFound = true;
+                                if (enableGS1Mode)
+                                {
+                                    // In GS1 mode the start character must be followed straight
+                                    // away by the code word 102; otherwise the symbol is rejected.
+                                    if (i + 1 < codeLen)
+                                    {
+                                        if (codeWidths[i + 1] != 102)
+                                        {
+                                            return null;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        return null;
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            if (cc == 106)
+                            {
+
+                                int checkDigit = ComputeCheckDigit(arrTemp.ToArray(), false);
+                                // The check value is the last code word before 106 and is checked
+                                // against the weighted sum of the code words before it.
+                                if (checkDigit != arrTemp[arrTemp.Count - 1])
+                                {
+                                    break;
+                                }
+
+                                // Six runs per code word plus one for the final bar; for 5 code
+                                // words this is offset+31.
+                                end = offset + arrTemp.Count * validatedCodeWeight + 1;
+                                return decodeFromCodeWords(arrTemp.ToArray(), false);
+
+                            }
+                            arrTemp.Add(cc);
+                        }
+                    }
+                }
+            }
+        }
+
+        return null;
+
+    }
+
+    int ComputeCc(int[] p)
+    {
+        int len = p.Length;
+
+        if (len != 6)
+        {
+            return -1;    
+        }
+
+        int p0 = p[0];
+        int p2 = p[2];
+        int p4 = p[4];
+        // Adjacent pairs (bar+space, space+bar) are measured against the width of all six runs.
+        int sum1 = p[0] + p[1];
+        int sum2 = p[1] + p[2];
+        int sum3 = p[2] + p[3];
+        int sum4 = p[3] + p[4];
+        // The total width of the six runs is taken as 11 modules.
+        int sumall = p0 + sum2 + sum4 + p[5];
+
+        sum1 = ComputeLine(sum1, sumall);
+        if (sum1 == -1)
+        {
+            return -1;
+        }
+        sum2 = ComputeLine(sum2, sumall);
+        if (sum2 == -1)
+        {
+            return -1;
+        }
+        sum3 = ComputeLine(sum3, sumall);
+        if (sum3 == -1)
+        {
+            return -1;
+        }
+        sum4 = ComputeLine(sum4, sumall);
+        if (sum4 == -1)
+        {
+            return -1;
+        }
+
+        string keyCc = sum1.ToString() + sum2.ToString();
+        keyCc += sum3.ToString() + sum4.ToString();
+
+        int cc = ArrayIndexUtil.IndexOf(CODE_SELECTORS, keyCc);
+
+        if (cc == -1)
+        {
+            return -1;
+        }
+        else
+        {
+
+            int codeScale = CODE_SELECTORS_VALUES[cc];
+            //so this is yet another test to see if we detected a valid character (ideal width)
+            if (p0 + p2 + p4 > (((double)codeScale - 1.75) * (double)sumall) / 11.0 && 
+                p0 + p2 + p4 < (((double)codeScale + 1.75) * (double)sumall) / 11.0)
+            {
+                return cc;
+            }
+
+            return -1;
+        }
+    }
+
+    int ComputeLine(int sum, double sumw)
+    {
+        double dSum = sum;
+        double fm = sumw;
+
+        // A pair width is rounded to 2 to 7 modules; for a total of 22 pixels a pair of 6 pixels
+        // gives 3 modules, and anything outside 1.5 to 7.5 modules gives -1.
+        if (dSum >= (1.5 * fm) / 11.0)
+        {
+            if (sum < (2.5 * fm) / 11.0)
+            {
+                return 2;
+            }
+        }
+
+        if (sum >= (2.5 * fm) / 11.0) 
+        {
+            if (sum < (3.5 * fm) / 11.0) 
+            {
+                return 3;
+            }
+        }
+
+        if (sum >= (3.5 * fm) / 11.0) 
+        {
+            if (sum < (4.5 * fm) / 11.0) 
+            {
+                return 4;
+            }
+        }
+
+        if (sum >= (4.5 * fm) / 11.0) 
+        {
+            if (sum < (5.5 * fm) / 11.0) 
+            {
+                return 5;
+            }
+        }
+
+        if (sum >= (5.5 * fm) / 11.0) 
+        {
+            if (sum < (6.5 * fm) / 11.0) 
+            {
+                return 6;
+            }
+        }
+
+        if (sum >= (6.5 * fm) / 11.0) 
+        {
+            if (sum < (7.5 * fm) / 11.0) 
+            {
+                return 7;
+            }
+
+        }
+        return -1;
+    }
+
+    int ComputeCheckDigit(int[] p, bool includeChecksum)
+    {
+        int len = p.Length;
+        
+        if (includeChecksum == false)
+        {
+            len--;
+        }
+
+        // The start value has weight 1, and each later code word is weighted by its position; the
+        // check word itself is left out unless includeChecksum is set.
+        int checksum = p[0];
+        for (int i = 1; i < len; i++)
+        {
+            checksum += i * p[i];
+        }
+
+        return (checksum % 103);      
+    }
+
+    string decodeFromCodeWords(int[] p, bool isCheckDigitIncluded)
+    {
+        int len = p.Length;
+
+        if (isCheckDigitIncluded == false)
+        {
+            len--;
+        }
+
+        int lookAhead = 0;
+
+        StringBuilder s = new StringBuilder();
+
+        int ccOriginal = p[0];
+        int cc = ccOriginal;
+        int current = 1;
+        int temp;
+
+        for (; current < len; current++)
+        {
+            cc = p[current];
+            if (cc < 0)
+            {
+                return null;
+            }
+            else if (cc <= 102)
+            {
+                // Code word 103 selects table B, 104 selects table A, and any other start selects
+                // table C.
+                if (ccOriginal == 103)
+                {
+                    cc = CODE_TABLE_B[cc];
+                }
+                else if (ccOriginal == 104)
+                {
+                    cc = CODE_TABLE_A[cc];
+                }
+                else
+                {
+                    cc = CODE_TABLE_C[cc];
+                }
+
+
+                // The value 300 right after the start character is allowed only in GS1 mode; later
+                // on it is written out as ASCII 29.
+                if (current == 1 && cc == 300)
+                {
+                    if (!enableGS1Mode)
+                    {
+                        return null;
+                    }
+                    if (enableExtendedMode)
+                    {
+                        s.Append(',');
+                    }                                                
+                }
+                else if (cc == 300)
+                {
+                    s.Append((char)29);
+                }
+                else if (cc == 305)
+                {
+                    ccOriginal = 103;
+                }
+                else if (cc == 306)
+                {
+                    ccOriginal = 104;
+                }
+                else if (cc == 307)
+                {
+                    ccOriginal = 105;
+                }
+                else if (cc == 304)
+                {
+                    if (ccOriginal == 103)
+                    {
+                        
+                        if((current + 1) < len)
+                        {
+                            current++;
+                            cc = CODE_TABLE_A[p[current]];                                
+                        
+                            // A shifted value is accepted only when it lies in the range of the
+                            // other table; otherwise current is stepped back and the value is read
+                            // again as an ordinary code word.
+                            if (cc >= 32 && cc <= 127)
+                            {
+                                if (lookAhead > 0)
+                                {
+                                    s.Append((char)(128 + cc));
+                                    if (lookAhead == 1)
+                                    {
+                                        lookAhead = 0;
+                                    }
+                                }
+                                else
+                                {
+                                    s.Append((char)cc);
+                                }
+                            }
+                            else
+                            {
+                                current--;
+                            }
+                        }
+
+
+                    }
+                    else if (ccOriginal == 104)
+                    {
+                        if ((current + 1) < len)
+                        {
+                            current++;
+                            cc = CODE_TABLE_B[p[current]];
+
+                            if (cc >= 0 && cc <= 95)
+                            {
+                                if (lookAhead > 0)
+                                {
+                                    s.Append((char)(128 + cc));
+                                    if (lookAhead == 1)
+                                    {
+                                        lookAhead = 0;
+                                    }
+                                }
+                                else
+                                {
+                                    s.Append((char)cc);
+                                }
+                            }
+                            else
+                            {
+                                current--;
+                            }
+                        }
+                    }
+                }
+                else if (cc == 303 || cc == 303)
+                {
+                    if ((current + 1) < len)
+                    {
+                        temp = p[(current + 1)];
+                        // The value 303 followed by another 303 switches the extended mode (adding
+                        // 128) on or off; a single 303 applies it to the next character only.
+                        if (temp == 303 || temp == 303)
+                        {
+                            if (lookAhead == 2)
+                            {
+                                lookAhead = 0;
+                            }
+                            else
+                            {
+                                lookAhead = 2;
+                            }
+                            current += 1;
+                        }
+                        else
+                        {
+                            lookAhead = 1;
+                        }
+                    }
+                }
+                else if (cc <= 127)
+                {
+                    if (ccOriginal == 105)
+                    {
+                        // Table C values are written as two digits; 7 becomes "07".
+                        s.Append(cc.ToString().PadLeft(2, '0'));
+                    }
+                    else
+                    {
+                        if (lookAhead > 0)
+                        {
+                            s.Append((char)(128 + cc));
+                        }
+                        else
+                        {
+                            s.Append((char)cc);
+                        }
+                    }                        
+                }
+            }
+        }
+        
+        return s.ToString();
+    }
+
+
+
+}

@@ -1,0 +1,415 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Neodynamic.SDK.BarcodeReader;
+
+    internal sealed partial class Code39Decoder : BarcodeDecoderBase
+  {
+    private Dictionary<string, string> _CODE39_CODES_PATTERNS = new Dictionary<string, string>(13);
+    private string[] _FullAsciiSymbols;
+
+    private bool _enableFullAsciiMode = false;
+    private bool _enableMod43Checksum = false;
+    private bool _transmitMod43Checksum = false;
+    private int _minTokenLenThreshold = 0;
+    private bool _isCode39F;
+    
+
+    public Code39Decoder(bool isCode39F)
+    {
+      this._isCode39F = isCode39F;
+      this.CONSTRUCT_CODE39_DECODER_PATTERNS(ref this._CODE39_CODES_PATTERNS);
+    }
+		
+		/// <summary>
+		/// Finds Code 39 (or the TriOptic variant when constructed with isCode39F) along the scan
+		/// line, applying minimum-length, mod 43 and full ASCII hints; returns all matches.
+		/// </summary>
+		internal override string[] Decode(ScanLine positionsDataContainer, byte[] options, BarcodeReaderHints hints, out Symbology symbology) {
+			
+			symbology = Symbology.Code39;
+			
+
+            if(this._isCode39F)
+                symbology = Symbology.Code39TriOptic;
+
+			//min symbol length threshold
+			this._minTokenLenThreshold = hints.Code39MinSymbolLength;
+
+			//enable full ascii mode
+			this._enableFullAsciiMode = hints.Code39EnableFullAsciiMode;
+
+			//enable checksum mod 43
+			this._enableMod43Checksum = hints.Code39EnableMod43Checksum;
+
+			//transmit checksum mod 43
+			this._transmitMod43Checksum = hints.Code39TransmitMod43Checksum;
+
+			List<string> results = new List<string>();
+
+			int validModulesCount = 0;
+            BarRun runDataContainer;
+            int start = 0;
+            string result;
+            int nextStart = 0;
+            byte searchMode = 1;
+            int searchModesLength = options.Length;
+
+            if (searchModesLength == 1)
+                searchMode = options[0];
+            
+            if(searchMode == 1 && positionsDataContainer.IsInverted())
+                positionsDataContainer.Invert();
+            else if(searchMode == 2 && !positionsDataContainer.IsInverted())
+                positionsDataContainer.Invert();
+
+            do{
+                runDataContainer = positionsDataContainer.NextRunAfter(start, out validModulesCount, out start);
+
+                // Each symbol needs at least the minimum data characters plus start and stop, at
+                // five runs each, so fewer valid modules end the current search mode.
+                if (runDataContainer.startPosition == -1 || validModulesCount <  5 * (this._minTokenLenThreshold + 2) )
+                {
+                    if(searchMode == 1 && searchModesLength == 2){
+                        searchMode++;
+                        positionsDataContainer.Invert();
+                        start = 0;
+                        continue;
+                    }else{
+                        break;
+                    }
+                }
+                
+                result = _doDecode(ref positionsDataContainer, start, out nextStart);
+
+				if (result != null && result.Length >= this._minTokenLenThreshold)
+				{
+					if (_enableMod43Checksum)
+					{
+						// With mod 43 enabled the last decoded character is the check character
+						// and must match the one computed over the rest.
+						if (_CalculateCheckDigitMod43(result.Substring(0, result.Length - 1)) == result.Substring(result.Length - 1, 1))
+						{
+							if (this._transmitMod43Checksum)
+							{
+								if (_enableFullAsciiMode)
+								{
+									result = _decodeFullAscii(result);
+								}
+							}
+							else if (_enableFullAsciiMode)
+							{
+								// The check character is removed before full ASCII decoding so it
+								// is not paired with a preceding shift character.
+								result = _decodeFullAscii(result.Substring(0, result.Length - 1));
+							}
+							else
+							{
+								result = result.Substring(0, result.Length - 1);
+							}
+
+							results.Add(result);
+
+							start = nextStart;
+						}
+						else
+						{
+							start++;
+						}
+
+
+					}
+					else
+					{
+						if (_enableFullAsciiMode)
+						{
+							result = _decodeFullAscii(result);
+						}
+
+						results.Add(result);
+
+						start = nextStart;
+					}
+				}
+				else
+				{
+					start++;
+				}
+
+            }while(searchMode <= 2);
+			
+			
+
+            return results.ToArray();
+        }
+		
+		
+        /// <summary>
+        /// Demodulates nine-run characters separated by a narrow gap into a string, requires it to
+        /// begin with the start/stop pattern, and maps each character until the next start/stop;
+        /// returns null if any pattern is unknown.
+        /// </summary>
+        private string _doDecode(ref ScanLine positionsDataContainer, int start, out int startResult){
+			
+            startResult = start;
+
+            int dataLength = positionsDataContainer.Runs().Count;
+            BarRun counterRune;
+            int charHeight = 0;
+            const int charLength = 9;
+            int charHeightPlus1 = 0;
+            List<int> counterRunes = new List<int>();
+            string charBlockhexCode = null;
+
+            StringBuilder wipBuffer = new StringBuilder();
+
+            for (int nextStart = start; nextStart < dataLength; nextStart++)
+            {
+                counterRune = positionsDataContainer.Runs()[nextStart];
+
+                // A character is nine runs; at the final run only eight have been collected, so
+                // the last run completes the character.
+                if (counterRunes.Count == charLength || (counterRunes.Count == (charLength - 1) && nextStart == dataLength - 1))
+                {
+                    if (counterRunes.Count == (charLength - 1) && nextStart == dataLength - 1)
+                    {
+                        counterRunes.Add(counterRune.width);
+                    }
+
+                    //calc the character block height
+                    this.CALC_CURRENT_CHARBLOCK_DOUBLE_HEIGHT(counterRunes.ToArray(), out charHeight, out charHeightPlus1);
+
+                    charBlockhexCode = this.DEMODULIZE_CHARBLOCK(counterRunes.ToArray(), charHeight, charHeightPlus1);
+                    
+                    if (charBlockhexCode.Length > 0 && charBlockhexCode.IndexOf('-') == -1)
+                    {
+                        wipBuffer.Append(charBlockhexCode);
+
+                        if (counterRunes.Count == charLength)
+                        {
+							// The run after a character is the inter-character gap; it must be at
+							// least half the narrow width and under ten of them, otherwise the
+							// symbol ends here.
+							if (counterRune.width >= (charHeight * 0.5) && counterRune.width < (10 * charHeight))
+							{
+								wipBuffer.Append("n");
+							}
+                            else
+                            {
+                                break;
+                            }
+
+						}
+
+                        counterRunes.Clear();
+
+						charBlockhexCode = null;
+                    }
+                    else{
+                        
+                        break;
+                        
+                    }   
+                    
+
+                }else{
+                    
+                    counterRunes.Add(counterRune.width);
+
+                    
+                }
+
+
+            }
+
+            string wipResult = wipBuffer.ToString();
+
+            // Needs more than (min length + start + stop) characters of nine digits each.
+            if (wipResult.Length > (this._minTokenLenThreshold + 2) * charLength)
+            {
+
+                string stopPattern = null;
+
+                stopPattern = (this._isCode39F) ? StringTable.Get(1490753642) : StringTable.Get(1490753682);
+
+                int posStart = wipResult.IndexOf(stopPattern);
+
+                if (posStart == 0)
+                    {
+                        StringBuilder sb = new StringBuilder();
+                        // Each character occupies nine module digits plus the one gap marker,
+                        // hence the step of ten.
+                        int incr = 10;
+
+                        dataLength = wipResult.Length;
+
+                        for (int i = posStart + incr; i < dataLength; i += incr)
+                        {
+
+                            if (i + charLength > dataLength)
+                            {
+                                break;
+                            }
+
+                            string hex = wipResult.Substring(i, charLength);
+                            
+
+                            if (this._CODE39_CODES_PATTERNS.ContainsKey(hex))
+                            {
+                                if (hex == stopPattern)
+                                {
+                                    if (sb.Length > 0)
+                                    {
+                                        // Resume point: start plus ten runs per data character,
+                                        // skipping past the symbol so it is not decoded again.
+                                        startResult = start + (sb.Length * incr) + (sb.Length - 1);
+                                        return sb.ToString();
+                                    }
+                                    else
+                                    {
+                                        break;
+                                    }
+                                }
+                                else
+                                {
+                                   sb.Append(this._CODE39_CODES_PATTERNS[hex]);
+                                }
+                            }
+                            else
+                            {
+                                return null;
+                            }
+
+                        }
+					
+                }
+            }
+
+            return null;
+
+        }
+
+      
+        /// <summary>
+        /// Replaces full ASCII shift pairs (%, $, /, + with the next character) by the ASCII code
+        /// at their index; unmatched shift characters stay as they are. Returns null when the
+        /// result is shorter than a positive minimum length.
+        /// </summary>
+        private string _decodeFullAscii(string s)
+        {
+
+            StringBuilder sbRes = new StringBuilder();
+            int len = s.Length;
+
+            int chAsciiCode = 0;
+            int i = 0;
+
+            for (i = 0; i < len; i++)
+            {
+
+                char ch = s[i];
+
+                if (ch == '%' || ch == '$' || ch == '/' || ch == '+')
+                {
+
+                    if (i + 1 < len)
+                    {
+                        chAsciiCode = ArrayIndexUtil.IndexOf(this._FullAsciiSymbols, new string(new char[]{ch,s[i+1]}));
+
+                        if (chAsciiCode > -1)
+                        {
+                            sbRes.Append((char)chAsciiCode);
+                            i++;
+                            continue;
+                        }
+                        else
+                        {
+                            sbRes.Append(ch);
+                            continue;
+                        }
+
+                    }else{
+                        sbRes.Append(ch);
+                        continue;
+                    }
+
+                }
+                else
+                {
+                    sbRes.Append(ch);
+                }              
+
+            }
+
+            if (this._minTokenLenThreshold > 0)
+            {
+                if (sbRes.Length >= this._minTokenLenThreshold)
+                {
+                    return sbRes.ToString();
+                }
+                else
+                {
+                    return null;
+                }
+            }
+            else
+            {
+                return sbRes.ToString();
+            }
+
+        }
+
+        /// <summary>
+        /// Mod 43 check: sum of each character's index in the character set, modulo 43, mapped back
+        /// to a character; '*' characters are not counted.
+        /// </summary>
+        private string _CalculateCheckDigitMod43(string s)
+        {
+
+            if (s != null && s.Length > 0)
+            {
+
+                int pos = 0;
+
+                for (int i = 0; i < s.Length; i++)
+                {
+                    //skip the '*' start/stop character
+                    if (s[i] != '*')
+                    {
+                        pos += StringTable.Get(1490753674).IndexOf(s[i]);
+                    }
+                }
+
+                int modVal = pos % 43;
+                
+                try
+                {
+
+                    if (modVal > 42)
+                    {
+                        return "0";
+                    }
+                    else
+                    {
+                        return StringTable.Get(1490753674)[modVal].ToString();
+                    }
+                }
+                catch
+                {
+                    return null;
+                }
+
+
+
+            }
+            else
+            {
+                return null;
+            }
+        }
+
+
+
+      
+
+    }
