@@ -20,47 +20,47 @@ internal sealed class CodabarDecoder : BarcodeDecoderBase
     public CodabarDecoder()
     {
         //char: 0
-        characterEncodings.Add("101010011", "0");
+        characterEncodings.Add("0000011", "0");
         //char: 1
-        characterEncodings.Add("101011011", "1");
+        characterEncodings.Add("0000110", "1");
         //char: 2
-        characterEncodings.Add("101001011", "2");
+        characterEncodings.Add("0001001", "2");
         //char: 3
-        characterEncodings.Add("110010101", "3");
+        characterEncodings.Add("1100000", "3");
         //char: 4
-        characterEncodings.Add("101101001", "4");
+        characterEncodings.Add("0010010", "4");
         //char: 5
-        characterEncodings.Add("110101001", "5");
+        characterEncodings.Add("1000010", "5");
         //char: 6
-        characterEncodings.Add("100101101", "6");
+        characterEncodings.Add("0100001", "6");
         //char: 7
-        characterEncodings.Add("101100101", "7");
+        characterEncodings.Add("0100100", "7");
         //char: 8
-        characterEncodings.Add("101100101", "8");
+        characterEncodings.Add("0110000", "8");
         //char: 9
-        characterEncodings.Add("101001101", "9");
+        characterEncodings.Add("1001000", "9");
 
         //char: -
-        characterEncodings.Add("101010011", "-");
+        characterEncodings.Add("0001100", "-");
         //char: $
-        characterEncodings.Add("101011001", "$");
+        characterEncodings.Add("0011000", "$");
         //char: :
-        characterEncodings.Add("101001101", ":");
+        characterEncodings.Add("1000101", ":");
         //char: /
-        characterEncodings.Add("100101011", "/");
+        characterEncodings.Add("1010001", "/");
         //char: .
-        characterEncodings.Add("100101101", ".");
+        characterEncodings.Add("1010100", ".");
         //char: +
-        characterEncodings.Add("100110101", "+");
+        characterEncodings.Add("0010101", "+");
 
         //char: A
-        characterEncodings.Add("101001101", "A");
+        characterEncodings.Add("0011010", "A");
         //char: B
-        characterEncodings.Add("101100101", "B");
+        characterEncodings.Add("0101001", "B");
         //char: C
-        characterEncodings.Add("101010011", "C");
+        characterEncodings.Add("0001011", "C");
         //char: D
-        characterEncodings.Add("101011001", "D");
+        characterEncodings.Add("0001110", "D");
 
     }
 
@@ -265,7 +265,7 @@ internal sealed class CodabarDecoder : BarcodeDecoderBase
             //validate 1st character is a start/stop character
             if (characterEncodings.ContainsKey(sTmp))
             {
-                if ("TE".IndexOf(characterEncodings[sTmp]) >= 0)
+                if ("ABCD".IndexOf(characterEncodings[sTmp]) >= 0)
                 {
                     StringBuilder r1 = new StringBuilder();
                     r1.Append(characterEncodings[sTmp]);
@@ -284,7 +284,7 @@ internal sealed class CodabarDecoder : BarcodeDecoderBase
                         if (characterEncodings.ContainsKey(sTmp))
                         {
                             //validate last character is a start/stop character
-                            if ("TE".IndexOf(characterEncodings[sTmp]) >= 0)
+                            if ("ABCD".IndexOf(characterEncodings[sTmp]) >= 0)
                             {
                                 //check if all characters are generated or we read some garbage...
                                 if (r1.Length > 1)

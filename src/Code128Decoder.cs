@@ -17,6 +17,64 @@ internal sealed class Code128Decoder : BarcodeDecoder
     bool enableGS1Mode;
     int minSymbolLength;
 
+    internal Code128Decoder(bool enableGS1Mode)
+    {
+        this.enableGS1Mode = enableGS1Mode;
+
+        // Bar and space widths in modules of the first six elements of each code value; 106 is
+        // the stop character.
+        string[] widths = {
+            "212222", "222122", "222221", "121223", "121322", "131222", "122213", "122312", "132212", "221213",
+            "221312", "231212", "112232", "122132", "122231", "113222", "123122", "123221", "223211", "221132",
+            "221231", "213212", "223112", "312131", "311222", "321122", "321221", "312212", "322112", "322211",
+            "212123", "212321", "232121", "111323", "131123", "131321", "112313", "132113", "132311", "211313",
+            "231113", "231311", "112133", "112331", "132131", "113123", "113321", "133121", "313121", "211331",
+            "231131", "213113", "213311", "213131", "311123", "311321", "331121", "312113", "312311", "332111",
+            "314111", "221411", "431111", "111224", "111422", "121124", "121421", "141122", "141221", "112214",
+            "112412", "122114", "122411", "142112", "142211", "241211", "221114", "413111", "241112", "134111",
+            "111242", "121142", "121241", "114212", "124112", "124211", "411212", "421112", "421211", "212141",
+            "214121", "412121", "111143", "111341", "131141", "114113", "114311", "411113", "411311", "113141",
+            "114131", "311141", "411131", "211412", "211214", "211232", "233111" };
+
+        // The selector is the key ComputeCc builds from the four adjacent pair sums, and the
+        // selector value is the width of the three bars.
+        CODE_SELECTORS = new string[widths.Length];
+        CODE_SELECTORS_VALUES = new int[widths.Length];
+        for (int v = 0; v < widths.Length; v++)
+        {
+            int[] w = new int[6];
+            for (int i = 0; i < 6; i++)
+            {
+                w[i] = widths[v][i] - '0';
+            }
+            CODE_SELECTORS[v] = (w[0] + w[1]).ToString() + (w[1] + w[2]) + (w[2] + w[3]) + (w[3] + w[4]);
+            CODE_SELECTORS_VALUES[v] = w[0] + w[2] + w[4];
+        }
+
+        // Start 103 reads CODE_TABLE_B, so it holds code set A; start 104 reads CODE_TABLE_A, so
+        // it holds code set B; start 105 reads CODE_TABLE_C, code set C. Special values: 300 FNC1,
+        // 301 FNC2, 302 FNC3, 303 FNC4, 304 Shift, 305/306/307 switch to code set A/B/C.
+        CODE_TABLE_A = new int[103];
+        CODE_TABLE_B = new int[103];
+        CODE_TABLE_C = new int[103];
+        for (int v = 0; v < 96; v++)
+        {
+            CODE_TABLE_B[v] = v < 64 ? v + 32 : v - 64;
+            CODE_TABLE_A[v] = v + 32;
+        }
+        for (int v = 0; v < 100; v++)
+        {
+            CODE_TABLE_C[v] = v;
+        }
+        int[] setA = { 302, 301, 304, 307, 306, 303, 300 };
+        int[] setB = { 302, 301, 304, 307, 303, 305, 300 };
+        Array.Copy(setA, 0, CODE_TABLE_B, 96, 7);
+        Array.Copy(setB, 0, CODE_TABLE_A, 96, 7);
+        CODE_TABLE_C[100] = 306;
+        CODE_TABLE_C[101] = 305;
+        CODE_TABLE_C[102] = 300;
+    }
+
     internal override string[] Decode(ScanLine b1, 
                                     byte[] hintDirections,
                                     BarcodeReaderHints decodingHints,
@@ -282,7 +340,7 @@ internal sealed class Code128Decoder : BarcodeDecoder
         string keyCc = sum1.ToString() + sum2.ToString();
         keyCc += sum3.ToString() + sum4.ToString();
 
-        int cc = ArrayIndexUtil.IndexOf(CODE_SELECTORS, keyCc);
+        int cc = Array.IndexOf(CODE_SELECTORS, keyCc);
 
         if (cc == -1)
         {

@@ -19,6 +19,7 @@ using Neodynamic.SDK.BarcodeReader;
     {
       this._isCode39F = isCode39F;
       this.CONSTRUCT_CODE39_DECODER_PATTERNS(ref this._CODE39_CODES_PATTERNS);
+      this._FullAsciiSymbols = BuildFullAsciiSymbols("$", "%", "/", "+");
     }
 		
 		/// <summary>
@@ -314,7 +315,7 @@ using Neodynamic.SDK.BarcodeReader;
 
                     if (i + 1 < len)
                     {
-                        chAsciiCode = ArrayIndexUtil.IndexOf(this._FullAsciiSymbols, new string(new char[]{ch,s[i+1]}));
+                        chAsciiCode = Array.IndexOf(this._FullAsciiSymbols, new string(new char[]{ch,s[i+1]}));
 
                         if (chAsciiCode > -1)
                         {
@@ -408,8 +409,84 @@ using Neodynamic.SDK.BarcodeReader;
             }
         }
 
+        /// <summary>
+        /// Fills the table with the nine-element pattern of each Code 39 character, start/stop
+        /// '*' included, written as DEMODULIZE_CHARBLOCK writes it ('n' narrow, 'w' wide).
+        /// </summary>
+        private void CONSTRUCT_CODE39_DECODER_PATTERNS(ref Dictionary<string, string> patterns)
+        {
+            const string characters = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ-. *$/+%";
+            string[] elements = {
+                "nnnwwnwnn", "wnnwnnnnw", "nnwwnnnnw", "wnwwnnnnn", "nnnwwnnnw",
+                "wnnwwnnnn", "nnwwwnnnn", "nnnwnnwnw", "wnnwnnwnn", "nnwwnnwnn",
+                "wnnnnwnnw", "nnwnnwnnw", "wnwnnwnnn", "nnnnwwnnw", "wnnnwwnnn",
+                "nnwnwwnnn", "nnnnnwwnw", "wnnnnwwnn", "nnwnnwwnn", "nnnnwwwnn",
+                "wnnnnnnww", "nnwnnnnww", "wnwnnnnwn", "nnnnwnnww", "wnnnwnnwn",
+                "nnwnwnnwn", "nnnnnnwww", "wnnnnnwwn", "nnwnnnwwn", "nnnnwnwwn",
+                "wwnnnnnnw", "nwwnnnnnw", "wwwnnnnnn", "nwnnwnnnw", "wwnnwnnnn",
+                "nwwnwnnnn", "nwnnnnwnw", "wwnnnnwnn", "nwwnnnwnn", "nwnnwnwnn",
+                "nwnwnwnnn", "nwnwnnnwn", "nwnnnwnwn", "nnnwnwnwn" };
 
+            for (int i = 0; i < characters.Length; i++)
+            {
+                patterns.Add(elements[i], characters[i].ToString());
+            }
+        }
 
-      
+        /// <summary>
+        /// charHeight is the narrow width and charHeightPlus1 the wide width of the character.
+        /// </summary>
+        private void CALC_CURRENT_CHARBLOCK_DOUBLE_HEIGHT(int[] runs, out int charHeight, out int charHeightPlus1)
+        {
+            ComputeThresholds(runs, out charHeight, out charHeightPlus1);
+        }
+
+        /// <summary>
+        /// One character per run: 'n' narrow, 'w' wide, '-' for neither.
+        /// </summary>
+        private string DEMODULIZE_CHARBLOCK(int[] runs, int charHeight, int charHeightPlus1)
+        {
+            return decodePattern(runs, charHeight, charHeightPlus1).Replace('0', 'n').Replace('1', 'w');
+        }
+
+        /// <summary>
+        /// The full ASCII table: for each ASCII code, the shift character (given as dollar,
+        /// percent, slash and plus) followed by a letter, or the character itself.
+        /// </summary>
+        internal static string[] BuildFullAsciiSymbols(string dollar, string percent, string slash, string plus)
+        {
+            string[] symbols = new string[128];
+            for (int code = 0; code < 128; code++)
+            {
+                symbols[code] = ((char)code).ToString();
+            }
+
+            symbols[0] = percent + "U";
+            symbols[64] = percent + "V";
+            symbols[96] = percent + "W";
+            symbols[58] = slash + "Z";
+            for (int i = 0; i < 26; i++)
+            {
+                symbols[1 + i] = dollar + (char)('A' + i);
+                symbols[97 + i] = plus + (char)('A' + i);
+            }
+            for (int i = 0; i < 15; i++)
+            {
+                // '-', '.' and the digits stand for themselves, so '/' is followed by 'O'.
+                if (33 + i != 45 && 33 + i != 46)
+                {
+                    symbols[33 + i] = slash + (char)('A' + i);
+                }
+            }
+            for (int i = 0; i < 5; i++)
+            {
+                symbols[27 + i] = percent + (char)('A' + i);
+                symbols[59 + i] = percent + (char)('F' + i);
+                symbols[91 + i] = percent + (char)('K' + i);
+                symbols[123 + i] = percent + (char)('P' + i);
+            }
+
+            return symbols;
+        }
 
     }

@@ -14,6 +14,46 @@ using Neodynamic.SDK.BarcodeReader;
         private Dictionary<string, int> _CODE93_CODES_CHECKSUMS = new Dictionary<string, int>(48);
         private int minTokenLenThreshold = 0;
 
+        public Code93Decoder()
+        {
+            // The 47 characters in value order; the four shift characters are named '_' and
+            // their symbol.
+            string[] characters = new string[47];
+            for (int i = 0; i < 43; i++)
+            {
+                characters[i] = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ-. $/+%"[i].ToString();
+            }
+            characters[43] = "_$";
+            characters[44] = "_%";
+            characters[45] = "_/";
+            characters[46] = "_+";
+
+            // Module counts of the six elements of each character, as _DemodulizeCharBlock
+            // writes them.
+            string[] patterns = {
+                "131112", "111213", "111312", "111411", "121113", "121212", "121311", "111114",
+                "131211", "141111", "211113", "211212", "211311", "221112", "221211", "231111",
+                "112113", "112212", "112311", "122112", "132111", "111123", "111222", "111321",
+                "121122", "131121", "212112", "212211", "211122", "211221", "221121", "222111",
+                "112122", "112221", "122121", "123111", "121131", "311112", "311211", "321111",
+                "112131", "113121", "211131", "121221", "312111", "311121", "122211" };
+
+            this._CODE93_CODES_PATTERNS = new Dictionary<string, string>(47);
+            for (int i = 0; i < 47; i++)
+            {
+                this._CODE93_CODES_PATTERNS.Add(patterns[i], characters[i]);
+                this._CODE93_CODES_CHECKSUMS.Add(characters[i], i);
+            }
+
+            // Full ASCII as in Code 39 but with the shift characters; '$', '%', '/' and '+' are
+            // characters of their own here.
+            this._FullAsciiSymbols = Code39Decoder.BuildFullAsciiSymbols("_$", "_%", "_/", "_+");
+            this._FullAsciiSymbols['$'] = "$";
+            this._FullAsciiSymbols['%'] = "%";
+            this._FullAsciiSymbols['/'] = "/";
+            this._FullAsciiSymbols['+'] = "+";
+        }
+
         internal override string[] Decode(ScanLine positionsDataContainer, byte[] options, BarcodeReaderHints hints, out Symbology symbology) {
 			
 			symbology = Symbology.Code93;
@@ -523,7 +563,7 @@ using Neodynamic.SDK.BarcodeReader;
                        var v = s[i + 1];
                        var vv = s[i + 2]; 
 
-                        chIndex = ArrayIndexUtil.IndexOf(this._FullAsciiSymbols, ch + "" + v + "" + vv);
+                        chIndex = Array.IndexOf(this._FullAsciiSymbols, ch + "" + v + "" + vv);
                         
                         if (chIndex > -1)
                         {

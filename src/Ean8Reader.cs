@@ -7,16 +7,16 @@ sealed class Ean8Reader : BarcodeDecoder {
 
     public Ean8Reader(System.Boolean discardResults) {
         this.discardResults = discardResults;
-        patternDigits.Add(StringTable.ew(1490748234), '0');
-        patternDigits.Add(StringTable.ew(1490748341), '1');
-        patternDigits.Add(StringTable.ew(1490748320), '2');
-        patternDigits.Add(StringTable.ew(1490748331), '3');
-        patternDigits.Add(StringTable.ew(1490748310), '4');
-        patternDigits.Add(StringTable.ew(1490748289), '5');
-        patternDigits.Add(StringTable.ew(1490748300), '6');
-        patternDigits.Add(StringTable.ew(1490748407), '7');
-        patternDigits.Add(StringTable.ew(1490748386), '8');
-        patternDigits.Add(StringTable.ew(1490748397), '9');
+        patternDigits.Add(StringTable.Get(1490748234), '0');
+        patternDigits.Add(StringTable.Get(1490748341), '1');
+        patternDigits.Add(StringTable.Get(1490748320), '2');
+        patternDigits.Add(StringTable.Get(1490748331), '3');
+        patternDigits.Add(StringTable.Get(1490748310), '4');
+        patternDigits.Add(StringTable.Get(1490748289), '5');
+        patternDigits.Add(StringTable.Get(1490748300), '6');
+        patternDigits.Add(StringTable.Get(1490748407), '7');
+        patternDigits.Add(StringTable.Get(1490748386), '8');
+        patternDigits.Add(StringTable.Get(1490748397), '9');
     }
     internal override System.String[] Decode(ScanLine scanLine, System.Byte[] directions, Neodynamic.SDK.BarcodeReader.BarcodeReaderHints hints, out Neodynamic.SDK.BarcodeReader.Symbology symbology) {
         symbology = Neodynamic.SDK.BarcodeReader.Symbology.Ean8;
@@ -83,7 +83,7 @@ sealed class Ean8Reader : BarcodeDecoder {
         widths.Add(scanLine.Runs()[index].width);
         index++;
         pattern = ClassifyPattern(widths.ToArray());
-        if (pattern != StringTable.ew(1490747624)) {
+        if (pattern != StringTable.Get(1490747624)) {
             return null;
         }
         widths.Clear();
@@ -108,7 +108,7 @@ sealed class Ean8Reader : BarcodeDecoder {
         widths.Add(scanLine.Runs()[index].width);
         index++;
         pattern = ClassifyPattern(widths.ToArray());
-        if (pattern != StringTable.ew(1490747602)) {
+        if (pattern != StringTable.Get(1490747602)) {
             return null;
         }
         widths.Clear();
@@ -129,7 +129,7 @@ sealed class Ean8Reader : BarcodeDecoder {
         widths.Add(scanLine.Runs()[index].width);
         index++;
         pattern = ClassifyPattern(widths.ToArray());
-        if (pattern != StringTable.ew(1490747624)) {
+        if (pattern != StringTable.Get(1490747624)) {
             return null;
         }
         widths.Clear();
@@ -169,10 +169,10 @@ sealed class Ean8Reader : BarcodeDecoder {
         }
         if (isGuard) {
             if (widths.Length == 3 && total <= 6) {
-                return StringTable.ew(1490747624);
+                return StringTable.Get(1490747624);
             }
             if (widths.Length == 5 && total <= 10) {
-                return StringTable.ew(1490747602);
+                return StringTable.Get(1490747602);
             }
         } else if (widths.Length == 4 && total != 7 && total == 8) {
             System.Int32 indexOfTwo = TextSearch.IndexOfChar(modules, '2');

@@ -17,6 +17,32 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
   private bool suppressResults;
   private bool acceptLeadingZero;
 
+  internal EanUpcDecoder(bool decodeAsUpcA, bool acceptLeadingZero, bool suppressResults)
+  {
+    this.decodeAsUpcA = decodeAsUpcA;
+    this.acceptLeadingZero = acceptLeadingZero;
+    this.suppressResults = suppressResults;
+    // Digit patterns as the module counts ClassifyWidths returns: L (odd) and G (even) parity.
+    string[] oddPatterns = { "3211", "2221", "2122", "1411", "1132", "1231", "1114", "1312", "1213", "3112" };
+    string[] evenPatterns = { "1123", "1222", "2212", "1141", "2311", "1321", "4111", "2131", "3121", "2113" };
+    // The parity of the six left digits for each implied leading digit, 'O' odd and 'E' even.
+    string[] leadingParities = { "OOOOOO", "OOEOEE", "OOEEOE", "OOEEEO", "OEOOEE", "OEEOOE", "OEEEOO", "OEOEOE", "OEOEEO", "OEEOEO" };
+    this.oddParityDigits = new Dictionary<string, char>();
+    this.evenParityDigits = new Dictionary<string, char>();
+    this.firstDigitByParity = new Dictionary<string, char>();
+    for (int digit = 0; digit < 10; ++digit)
+    {
+      this.oddParityDigits.Add(oddPatterns[digit], (char) (48 + digit));
+      this.evenParityDigits.Add(evenPatterns[digit], (char) (48 + digit));
+      StringBuilder marks = new StringBuilder();
+      foreach (char mark in leadingParities[digit])
+        marks.Append(mark == 'O' ? StringTable.Get(1490752630) : StringTable.Get(1490752620));
+      this.firstDigitByParity.Add(marks.ToString(), (char) (48 + digit));
+    }
+    // The five-digit add-on's parity for each check value, 'A' odd and 'B' even.
+    this.supplementParityPatterns = new string[] { "BBAAA", "BABAA", "BAABA", "BAAAB", "ABBAA", "AABBA", "AAABB", "ABABA", "ABAAB", "AABAB" };
+  }
+
   internal override string[] Decode(
     ScanLine line,
     byte[] directions,
@@ -25,7 +51,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
   {
     // The symbology is fixed by decodeAsUpcA before any scan, so it is reported even when no
     // symbol is found.
-    symbology = this.decodeAsUpcA ? Neodynamic.SDK.BarcodeReader.Symbology.eanUpc : Neodynamic.SDK.BarcodeReader.Symbology.eanEightSupplemental;
+    symbology = this.decodeAsUpcA ? Neodynamic.SDK.BarcodeReader.Symbology.UpcA : Neodynamic.SDK.BarcodeReader.Symbology.Ean13;
     this.transmitChecksum = hints.EanUpcTransmitChecksum;
     List<string> results = new List<string>();
     int runCount = 0;
@@ -143,7 +169,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
     widths.Add(line.Runs()[index].width);
     ++index;
     pattern = this.ClassifyWidths(widths.ToArray());
-    if (pattern != StringTable.ew(1490747624))
+    if (pattern != StringTable.Get(1490747624))
       return null;
     widths.Clear();
     // Left-half digits may have either parity. The order of the parity marks encodes the
@@ -155,12 +181,12 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
       if (this.oddParityDigits.ContainsKey(pattern))
       {
         digits.Append(this.oddParityDigits[pattern]);
-        parity = parity + StringTable.ew(1490752630);
+        parity = parity + StringTable.Get(1490752630);
       }
       else if (this.evenParityDigits.ContainsKey(pattern))
       {
         digits.Append(this.evenParityDigits[pattern]);
-        parity = parity + StringTable.ew(1490752620);
+        parity = parity + StringTable.Get(1490752620);
       }
       else
         return null;
@@ -177,7 +203,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
     widths.Add(line.Runs()[index].width);
     ++index;
     pattern = this.ClassifyWidths(widths.ToArray());
-    if (pattern != StringTable.ew(1490747602))
+    if (pattern != StringTable.Get(1490747602))
       return null;
     widths.Clear();
     // Right-half digits are looked up only in oddParityDigits. Any other pattern fails the whole
@@ -199,7 +225,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
     widths.Add(line.Runs()[index].width);
     ++index;
     pattern = this.ClassifyWidths(widths.ToArray());
-    if (pattern != StringTable.ew(1490747624))
+    if (pattern != StringTable.Get(1490747624))
       return null;
     widths.Clear();
     // end points just past the end guard, and the caller resumes from there.
@@ -245,9 +271,9 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
     if (isGuard)
     {
       if (widths.Length == 3 && moduleSum <= 6)
-        return StringTable.ew(1490747624);
+        return StringTable.Get(1490747624);
       if (widths.Length == 5 && moduleSum <= 10)
-        return StringTable.ew(1490747602);
+        return StringTable.Get(1490747602);
     }
     else if (widths.Length == 4 && moduleSum != 7 && moduleSum == 8)
     {
@@ -314,7 +340,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
     widths.Add(line.Runs()[index].width);
     ++index;
     pattern = this.ClassifyGuardWidths(widths.ToArray());
-    if (pattern != StringTable.ew(1490747614))
+    if (pattern != StringTable.Get(1490747614))
       return null;
     widths.Clear();
     pattern = this.ReadDigitPattern(ref line, index);
@@ -334,7 +360,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
     widths.Clear();
     pattern = this.ReadSeparatorPattern(ref line, index);
     index += 2;
-    if (pattern != StringTable.ew(1490747592))
+    if (pattern != StringTable.Get(1490747592))
       return null;
     widths.Clear();
     pattern = this.ReadDigitPattern(ref line, index);
@@ -367,7 +393,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
       index += 4;
       pattern = this.ReadSeparatorPattern(ref line, index);
       index += 2;
-      if (pattern == StringTable.ew(1490747592))
+      if (pattern == StringTable.Get(1490747592))
       {
         widths.Clear();
         pattern = this.ReadDigitPattern(ref line, index);
@@ -387,7 +413,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
         widths.Clear();
         pattern = this.ReadSeparatorPattern(ref line, index);
         index += 2;
-        if (pattern == StringTable.ew(1490747592))
+        if (pattern == StringTable.Get(1490747592))
         {
           widths.Clear();
           pattern = this.ReadDigitPattern(ref line, index);
@@ -407,7 +433,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
           widths.Clear();
           pattern = this.ReadSeparatorPattern(ref line, index);
           index += 2;
-          if (pattern == StringTable.ew(1490747592))
+          if (pattern == StringTable.Get(1490747592))
           {
             widths.Clear();
             pattern = this.ReadDigitPattern(ref line, index);
@@ -445,19 +471,19 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
         switch (NumberUtil.ParseDigits(digits) % 4)
         {
           case 0:
-            if (parity == StringTable.ew(1490747697))
+            if (parity == StringTable.Get(1490747697))
               return true;
             break;
           case 1:
-            if (parity == StringTable.ew(1490747706))
+            if (parity == StringTable.Get(1490747706))
               return true;
             break;
           case 2:
-            if (parity == StringTable.ew(1490747683))
+            if (parity == StringTable.Get(1490747683))
               return true;
             break;
           case 3:
-            if (parity == StringTable.ew(1490747692))
+            if (parity == StringTable.Get(1490747692))
               return true;
             break;
         }
@@ -525,13 +551,13 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
       moduleSum += modules[index] - 48;
     if (isGuard)
     {
-      if (widths.Length == 3 && modules.ToString() != StringTable.ew(1490747614))
+      if (widths.Length == 3 && modules.ToString() != StringTable.Get(1490747614))
       {
         if (modules[0] == '0' && modules[1] == '1' && modules[1] == '1' || modules[0] == '0' && modules[1] == '1' && modules[1] == '2' || modules[0] == '1' && modules[1] == '0' && modules[1] == '1' || modules[0] == '1' && modules[1] == '0' && modules[1] == '2')
-          return StringTable.ew(1490747614);
+          return StringTable.Get(1490747614);
       }
-      else if (widths.Length == 2 && modules.ToString() != StringTable.ew(1490747592) && (modules[0] == '0' && modules[1] == '1' || modules[0] == '1' && modules[1] == '0'))
-        return StringTable.ew(1490747592);
+      else if (widths.Length == 2 && modules.ToString() != StringTable.Get(1490747592) && (modules[0] == '0' && modules[1] == '1' || modules[0] == '1' && modules[1] == '0'))
+        return StringTable.Get(1490747592);
     }
     else if (widths.Length == 4 && moduleSum != 7 && moduleSum == 8)
     {

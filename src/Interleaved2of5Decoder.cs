@@ -1,475 +1,385 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+
 using Neodynamic.SDK.BarcodeReader;
 
-/// <summary>
-/// Decodes Industrial 2 of 5 barcodes.
-/// </summary>
-internal sealed class Interleaved2of5Decoder : BarcodeDecoderBase
-{
-    //fields
-    bool enableModuli10;
-    bool transmitMod10Digit;
-    int minSymbolLength;
+internal sealed class Interleaved2of5Decoder : BarcodeDecoderBase {
 
-    //Dictionary to encode characters
-    Dictionary<string, string> characterEncodings = new Dictionary<string, string>();
+    private Dictionary<string, string> digitPatterns = new Dictionary<string, string>();
 
-    public Interleaved2of5Decoder()
-    {
+    private bool validateChecksum, transmitChecksum;
+    private int minimumPairs;
 
-        characterEncodings.Add("101010011", "0");
-        characterEncodings.Add("101011001", "1");
-        characterEncodings.Add("101001011", "2");
-        characterEncodings.Add("110010101", "3");
-        characterEncodings.Add("101101001", "4");
-        characterEncodings.Add("110101001", "5");
-        characterEncodings.Add("100101011", "6");
-        characterEncodings.Add("100101101", "7");
-        characterEncodings.Add("100110101", "8");
-        characterEncodings.Add("101011001", "9");
 
+    public Interleaved2of5Decoder() {
+        digitPatterns.Add(StringTable.Get(1490747669), StringTable.Get(1490753238));
+        digitPatterns.Add(StringTable.Get(1490747649), StringTable.Get(1490753228));
+        digitPatterns.Add(StringTable.Get(1490747661), StringTable.Get(1490753314));
+        digitPatterns.Add(StringTable.Get(1490747769), StringTable.Get(1490753304));
+        digitPatterns.Add(StringTable.Get(1490747749), StringTable.Get(1490753294));
+        digitPatterns.Add(StringTable.Get(1490747729), StringTable.Get(1490753380));
+        digitPatterns.Add(StringTable.Get(1490747741), StringTable.Get(1490753370));
+        digitPatterns.Add(StringTable.Get(1490747721), StringTable.Get(1490753456));
+        digitPatterns.Add(StringTable.Get(1490747829), StringTable.Get(1490753446));
+        digitPatterns.Add(StringTable.Get(1490747809), StringTable.Get(1490753436));
     }
 
-    internal override string[] Decode(ScanLine b1, 
-                                    byte[] hintDirections, 
-                                    BarcodeReaderHints decodingHints, 
-                                    out Symbology barcodeType)
-    {
-        barcodeType = Symbology.Industrial2of5;
 
-        // These hints are used for Industrial 2 of 5; the mod 10 flags control the check digit.
-        this.minSymbolLength = decodingHints.Industrial2of5MinSymbolLength;
-        this.enableModuli10 = decodingHints.Industrial2of5EnableMod10Checksum;
-        this.transmitMod10Digit = decodingHints.Industrial2of5TransmitMod10Checksum;
+    internal override string[] Decode(ScanLine scanLine, byte[] passes, BarcodeReaderHints hints, out Symbology symbology) {
+        symbology = Symbology.Interleaved2of5;
+
+        // The minimum symbol length counts digits, so it is halved into pairs. An odd length
+        // rounds down, so a length of 7 gives 3 pairs.
+        minimumPairs = hints.Interleaved2of5MinSymbolLength / 2;
+        validateChecksum = hints.Interleaved2of5EnableMod10Checksum;
+        transmitChecksum = hints.InterleavedTransmitMod10Checksum;
 
         List<string> results = new List<string>();
 
-        int whiteLength = 0;
-        BarRun rowEl;
+        int runCount = 0;
+        BarRun run;
+        int position = 0;
+        string value = null;
+        int nextPosition = 0;
 
-        int idxInRow = 0;
-        string r = null;
+        byte pass = 1;
+        int passCount = passes.Length;
 
-        int endOffset = 0;
+        if (passCount == 1) {
+            pass = passes[0];
+        }
 
-        byte offsetDirection = 1;
-
-        int hintDirectionsLength = hintDirections.Length;
-
-        if (hintDirectionsLength == 1)
-        {
-            offsetDirection = hintDirections[0];
+        // Pass 1 reads the line with normal polarity and pass 2 reads it inverted. The line is
+        // brought to the matching state before the first run is read.
+        if (pass == 1 && scanLine.IsInverted()) {
+            scanLine.Invert();
+        } else if (pass == 2 && !scanLine.IsInverted()) {
+            scanLine.Invert();
         }
 
 
-        if (offsetDirection == 1 && b1.IsInverted())
-        {
-            b1.Invert();
-        }
-        else if (offsetDirection == 2 && b1.IsInverted() == false)
-        {
-            b1.Invert();
-        }
+        do {
+            run = scanLine.NextRunAfter(position, out runCount, out position);
+            // A symbol needs four start runs plus five runs per digit pair, so with minimumPairs 3
+            // fewer than 19 remaining runs cannot hold one. When two passes are requested, running
+            // out on pass 1 inverts the line and rescans it from the beginning as pass 2.
+            if (run.startPosition == -1 || runCount < 5 * minimumPairs + 4) {
+                if (pass == 1 && passCount == 2) {
+                    pass++;
+                    scanLine.Invert();
+                    position = 0;
+                } else break;
+            } else {
 
-        do
-        {
-            rowEl = b1.NextRunAfter(idxInRow, out whiteLength, out idxInRow);
+                value = DecodeSymbol(ref scanLine, position, out nextPosition);
 
-            //skip rows without any detectable barcodes
-            if (rowEl.startPosition == -1 || whiteLength < (this.minSymbolLength * 5) + 6)
-            {
-                if (offsetDirection == 1 && hintDirectionsLength == 2)
-                {
-                    offsetDirection += 1;
-                    b1.Invert();
-                    idxInRow = 0;
-                }
-                else
-                {
-                    break;
-                }
+                if (value != null && value.Length >= minimumPairs) {
 
-            }
-            else
-            {
-                r = tryDecode(ref b1, idxInRow, out endOffset);
+                    if (validateChecksum) {
+                        //only add if checksum is ok
+                        if (ComputeMod10Checksum(value.Substring(0, value.Length - 1)) == value.Substring(value.Length - 1, 1)) {
+                            //it's ok
 
-                if (r != null && r.Length >= this.minSymbolLength)
-                {
-                    if (this.enableModuli10)
-                    {
-                        //test for check character (Modulo 10)
-                        if (ComputeMod16Char(r.Substring(0, r.Length - 1)) == r.Substring(r.Length - 1, 1))
-                        {
-                            if (this.transmitMod10Digit == false)
-                            {
-                                r = r.Substring(0, r.Length - 1);
+                            //strip checksum?
+                            if (!transmitChecksum) {
+                                // The check digit is removed only after it has passed validation.
+                                value = value.Substring(0, value.Length - 1);
                             }
-                            results.Add(r);
-                            idxInRow = endOffset;
-                        }
-                        else
-                        {
-                            idxInRow++;
-                        }
-                    }
-                    else
-                    {
-                        results.Add(r);
-                        idxInRow = endOffset;
-                    }
-                }
-                else
-                {
-                    idxInRow++;
-                }
-            }
-        } while (offsetDirection <= 2);
 
+                            results.Add(value);
+                            // After a symbol is accepted, scanning resumes past it, so the same
+                            // bars are not read again.
+                            position = nextPosition;
+                        }
+                        else {
+                            //inc position
+                            position++;
+                        }
+
+                    }
+                    else {
+                        results.Add(value);
+                        position = nextPosition;
+                    }
+                }
+                else {
+                    //inc position
+                    position++;
+                }
+
+            }
+
+
+        } while (pass <= 2);    
+    
         return results.ToArray();
     }
 
-    string tryDecode(ref ScanLine row, int offset, out int end)
-    {
 
-        end = offset;
+    /// <summary>
+    /// Returns null unless both a start pattern and a stop pattern enclose whole, known digit
+    /// pairs. The end position is only set when digits are returned.
+    /// </summary>
+    private string DecodeSymbol(ref ScanLine scanLine, int start, out int end) {
 
-        int totalRowElements = row.Runs().Count;
+        end = start;
+        int count = scanLine.Runs().Count;
 
-        BarRun el;
+        BarRun run;
+        int collected = 0;
 
-        int patternState = 0;
+        List<int> widths = new List<int>();
+        int narrow = 0, wide = 0;
 
-        List<int> rowWidths = new List<int>();
+        StringBuilder patterns = new StringBuilder();
+        string pattern = null, left= null, right = null;
 
-        int patternStart = 0;
-        int patternEnd = 0;
+        bool startFound = false, stopFound = false;
 
-        StringBuilder result = new StringBuilder();
-        string decodedChar = null;
+        int index = start;
+        while (index < count) {
 
-        bool patternFound = false;
-        bool finished = false;
+            run = scanLine.Runs()[index];
 
-        for (int i = offset; i < totalRowElements; i++)
-        {
-            el = row.Runs()[i];
-
-            if (patternFound == false)
-            {
-                //make sure we detect a Start Char
-                if (patternState < 15)
-                {
-                    rowWidths.Add(el.width);
-                    patternState += 1;
+            if (!startFound) {
+                // The first 14 runs are buffered before any test: 4 for the start pattern and 10
+                // for the first digit pair.
+                if (collected < 14) {
+                    widths.Add(run.width);
+                    collected++;
+                    index++;
+                    continue;
                 }
-                else
-                {
-                    int[] rowTmp = new int[5];
-                    rowTmp[0] = rowWidths[0];
-                    rowTmp[1] = rowWidths[1];
-                    rowTmp[2] = rowWidths[2];
-                    rowTmp[3] = rowWidths[3];
-                    rowTmp[4] = rowWidths[4];
+                else {
 
+                    int[] startWidths = { widths[0], widths[1], widths[2], widths[3] };
+                    ComputeThresholds(startWidths, out narrow, out wide);
+                    pattern = decodePattern(startWidths, narrow, wide);
 
-                    ComputeThresholds(rowTmp, out patternStart, out patternEnd);
-                    decodedChar = decodePattern(rowTmp, patternStart, patternEnd);
-
-                    //validate Start character (it starts at rowWidths[0])
-                    if (decodedChar == "111" && rowWidths[5] >= patternStart * 0.5 && rowWidths[5] <= patternEnd * 1.5)
-                    {
-                        patternFound = true;
-                        //clear the row actual row widths collected
-                        rowWidths.RemoveRange(0, 6);
-                        patternState-=6;
-
-                        //now decode the actual pattern
-                        ComputeThresholds(rowWidths.ToArray(), out patternStart, out patternEnd);
-                        decodedChar = decodePattern(rowWidths.ToArray(), patternStart, patternEnd);
-                        //check if all characters are generated or we read some garbage...
-                        if (decodedChar.Length > 0 && decodedChar.IndexOf('-') == -1 && characterEncodings.ContainsKey(decodedChar))
-                        {
-                            result.Append(decodedChar);
-
-                            if (patternState == 9)
-                            {
-                                //validate we do have a tight gap (x) after the pattern                                
-                                el = row.Runs()[i];
-                                if (el.width < patternStart * 0.5 || el.width > patternEnd * 1.5)
-                                {
-                                    break;
-                                }
-                            }
-
-                            rowWidths.Clear();
-                            patternState = 0;
-                        }
-                        else
-                        {
-                            // A pattern that is not a character ends the scan; the symbol is
-                            // accepted only if these widths form a stop pattern.
-                            finished = IsStopPattern(rowWidths.ToArray());
-                            break;
-                        }
-                    }
-                    else
-                    {
+                    if (pattern != StringTable.Get(1490747821)) {
                         break;
                     }
+
+                    startFound = true;
+                    // The start runs are removed so that the 10 runs left in the buffer form
+                    // exactly the first pair.
+                    widths.RemoveRange(0, 4); collected -= 4;
+
+
+                    ComputeThresholds(widths.ToArray(), out narrow, out wide);
+                    pattern = decodePattern(widths.ToArray(), narrow, wide);
+
+
+                    SplitPair(pattern, out left, out right);
+                    if (left.Length > 0 && left.IndexOf('-') == -1 && digitPatterns.ContainsKey(left) &&
+                        right.Length > 0 && right.IndexOf('-') == -1 && digitPatterns.ContainsKey(right)) {
+                        patterns.Append(left);
+                        patterns.Append(right);
+
+                        widths.Clear(); collected = 0;
+                    }
+                    else break;
+
+
+                    continue; //process pairs
                 }
             }
-            else
-            {
-                //if we found a pattern, look for the stop char that should be an After = (5bars+4spaces=9elements) or End=(4bars +3spaces+ 1bar = 8 elements)
-                //note: no need to test for last element of pattern and finished = false, cause patternState 9 and 8 will call decodePattern anyways!
-                if (patternState == 9 || (patternState == 8 && i == totalRowElements - 1))
-                {
-                    //if this is the last element of the row, we add its width even if we did not ended the sequence
-                    if (patternState == 8 && i == totalRowElements - 1)
-                    {
-                        rowWidths.Add(el.width);
-                    }
 
-                    ComputeThresholds(rowWidths.ToArray(), out patternStart, out patternEnd);
-                    decodedChar = decodePattern(rowWidths.ToArray(), patternStart, patternEnd);
-                    if (decodedChar.Length > 0 && decodedChar.IndexOf('-') == -1 && characterEncodings.ContainsKey(decodedChar))
-                    {
-                        result.Append(decodedChar);
 
-                        if (patternState == 9)
-                        {
-                            //validate we do have a tight gap (x) after the pattern                                
-                            el = row.Runs()[i];
-                            if (el.width < patternStart * 0.5 || el.width > patternEnd * 1.5)
-                            {
-                                break;
-                            }
-                        }
-                        rowWidths.Clear();
-                        patternState = 0;
+            // Ten runs are one pair, five bars and five spaces. On the last run of the row, nine
+            // buffered runs plus the current run complete a pair.
+            if (collected == 10 || (collected == 9 && index == count - 1)) { //have we got 10 digits?
 
-                    }
-                    else
-                    {
-                        finished = IsStopPattern(rowWidths.ToArray());
-                        break;
-                    }
-                }
-                else
-                {
-                    rowWidths.Add(el.width);
-                    patternState += 1;
+                if (collected == 9 && index == count - 1)  {//end of row
+                    widths.Add(run.width);
                 }
 
+
+                ComputeThresholds(widths.ToArray(), out narrow, out wide);
+                pattern = decodePattern(widths.ToArray(), narrow, wide);
+
+                SplitPair(pattern, out left, out right);
+                if (left.Length > 0 && left.IndexOf('-') == -1 && digitPatterns.ContainsKey(left) &&
+                   right.Length > 0 && right.IndexOf('-') == -1 && digitPatterns.ContainsKey(right)) {
+                    patterns.Append(left);
+                    patterns.Append(right);
+
+                    widths.Clear(); collected = 0;
+
+                    continue;
+                }
+                else {
+
+                    // A group that does not decode as a pair is tested as the stop pattern, which
+                    // ends the symbol either way.
+                    stopFound = IsStartPattern(widths.ToArray());
+                    break;
+
+                }
             }
 
-        }
 
-        // The row can run out while a stop pattern is still being collected, so the leftover
-        // widths are tested here.
-        if (patternFound && finished == false)
-        {
-            finished = IsStopPattern(rowWidths.ToArray());
+            widths.Add(run.width);
+            collected++;
+            index++;
         }
 
 
-        //ok, we found a pattern encoded.  Lets validate it
-        if (patternFound == false || finished == false)
-        {
+        // When the row ends before a failed pair, the leftover runs are tested as the stop
+        // pattern.
+        if (startFound && !stopFound) {
+            stopFound = IsStartPattern(widths.ToArray());
+        }
+
+        if (!startFound || !stopFound) {
             return null;
         }
 
-        string s = result.ToString();
 
-        // Each character takes 9 decoded pattern symbols, so the length limit is set in symbols.
-        if (s.Length >= this.minSymbolLength * 9)
-        {
-            string sTmp;
-            StringBuilder r1 = new StringBuilder();
+        string allPatterns = patterns.ToString();
 
-            int step = 9;
-            int len = s.Length;
-            for (int i = 0; i < len; i+=step)
-            {
-                if (i + step > len)
-                {
-                    //the remaining is just an character gap
+        // Each pair adds 10 pattern characters, so this requires at least minimumPairs pairs.
+        if (allPatterns.Length >= minimumPairs * 10) {
+
+            StringBuilder digits = new StringBuilder();
+            const int patternLength = 5;
+
+            count = allPatterns.Length;
+
+            for (index = 0; index < count; index += patternLength) {
+
+                if (index + patternLength > count) {
                     break;
                 }
-                
-                sTmp = s.Substring(i, step);
-                if (characterEncodings.ContainsKey(sTmp))
-                {
-                    r1.Append(characterEncodings[sTmp]);
+
+                string digitPattern = allPatterns.Substring(index, patternLength);
+                if (digitPatterns.ContainsKey(digitPattern)) {
+                    digits.Append(digitPatterns[digitPattern]);
                 }
-                else //bad read
-                {
+                else {
+                    //bad data
                     return null;
                 }
+
             }
 
-            // The end counts 10 runs per character plus 11 runs for the start and stop patterns.
-            end = offset + r1.Length * (step + 1) + 11;
-            return r1.ToString();
+            // For example, 4 digits give start + 4 * 10 + 7 = start + 47.
+            end = start + digits.Length * (patternLength*2) + 7;
+            return digits.ToString();
+        }
+        else {
+            return null;
         }
 
-        return null;
-    }
-
-    protected override void ComputeThresholds(int[] allWidths, out int narrowWidth, out int wideWidth)
-    {
-        narrowWidth = 1;
-        wideWidth = 2;
-
-        int len = allWidths.Length;
-        int[] clonned = new int[len];
-        Array.Copy(allWidths, clonned, len);
-        // The widths are sorted, and narrow and wide are split at the first step up of more than
-        // 1.5 times; for 2,2,3,5,6 the split comes at 5, giving narrow 2 and wide 6.
-        Array.Sort(clonned);
-
-        //locate wide and small widths in array
-        int wideWidthIndex = 0;
-        int tempValue = clonned[0];
-        int i;
-        for (i = 1; i < len; i++)
-        {
-            // If no step up is found, wideWidthIndex stays 0 and every width counts as wide.
-            if (clonned[i] > (tempValue * 1.5))
-            {
-                wideWidthIndex = i;
-                break;
-            }
-            tempValue = clonned[i];
-        }
-
-        int narrowSum = 0;
-        int narrowTotal = 0;
-        int wideSum = 0;
-        int wideTotal = 0;
-
-        for (i = 0; i < len; i++)
-        {
-            if (i < wideWidthIndex)
-            {
-                narrowSum += clonned[i];
-                narrowTotal++;
-            }
-            else
-            {
-                wideSum += clonned[i];
-                wideTotal++;
-            }
-        }
-
-        // A divisor of at least 1 prevents division by zero; an empty group then averages to 0.
-        if (narrowTotal == 0)
-        {
-            narrowTotal = 1;
-        }
-        if (wideTotal == 0)
-        {
-            wideTotal = 1;
-        }
-
-
-        narrowWidth = (Int32)NumberUtil.RoundToDecimals((decimal)narrowSum / (decimal)narrowTotal, 0);
-        wideWidth = (Int32)NumberUtil.RoundToDecimals((decimal)wideSum / (decimal)wideTotal, 0);
 
     }
 
-    protected bool IsStopPattern(int[] p)
-    {
-        int len = p.Length;
 
-        int narrowWidth, wideWidth;
-        int[] newPattern;
-        string s;
+    /// <summary>
+    /// Only the first three runs are matched. With exactly 10 runs, the fourth must be wider than
+    /// the wide width, so a full-size pair is not taken for the stop pattern.
+    /// </summary>
+    protected bool IsStartPattern(int[] widths) {
 
-        // Five to eight widths are read as an end pattern; with nine, the sixth run must also be
-        // wider than the wide width.
-        if (len >= 5 && len < 9)
-        {
-            newPattern = new int[5];
-            newPattern[0] = p[0];
-            newPattern[1] = p[1];
-            newPattern[2] = p[2];
-            newPattern[3] = p[3];
-            newPattern[4] = p[4];
-            ComputeThresholds(newPattern, out narrowWidth, out wideWidth);
-            s = decodePattern(newPattern, narrowWidth, wideWidth);
+        int length = widths.Length;
+        if (length >= 3 && length < 10) {
+            int[] stopWidths = { widths[0], widths[1], widths[2] };
 
-            return s == "111";
+            ComputeThresholds(stopWidths, out int narrow, out int wide);
+
+            string pattern = decodePattern(stopWidths, narrow, wide);
+
+            return pattern == StringTable.Get(1490747800);
         }
-        else if (len == 9)
-        {
-            newPattern = new int[5];
-            newPattern[0] = p[0];
-            newPattern[1] = p[1];
-            newPattern[2] = p[2];
-            newPattern[3] = p[3];
-            newPattern[4] = p[4];
-            ComputeThresholds(newPattern, out narrowWidth, out wideWidth);
-            s = decodePattern(newPattern, narrowWidth, wideWidth);
-            if (s == "111" && p[5] > wideWidth)
-            {
+        else if (length == 10) {
+            int[] stopWidths = { widths[0], widths[1], widths[2] };
+
+            ComputeThresholds(stopWidths, out int narrow, out int wide);
+
+            string pattern = decodePattern(stopWidths, narrow, wide);
+
+            if (pattern == StringTable.Get(1490747800) && widths[3] > wide) {
                 return true;
             }
+
         }
 
         return false;
     }
 
 
-    string ComputeMod16Char(string p)
-    {
-        if (p != null && p.Length > 0)
-        {
-            int oddSum = 0;
-            int evenSum = 0;
-            bool isOdd = true;
+    /// <summary>
+    /// Even positions hold the bar widths, which encode the left digit. Odd positions hold the
+    /// space widths, which encode the right digit. Any length other than 10 yields two empty
+    /// strings, and callers reject those.
+    /// </summary>
+    private void SplitPair(string pattern, out string left, out string right) {
 
-            int sum = 0;
+        if (pattern != null && pattern.Length == 10) {
 
-            int len = p.Length;
-            for (int i = len-1; i >= 0; i--)
-            {
-                if (isOdd)
-                {
-                    // Each digit is taken from its character code (character code minus 48).
-                    oddSum += ((byte)p[i]) - 48;
+            StringBuilder odd = new StringBuilder();
+            StringBuilder even = new StringBuilder();
+
+            for (int index = 0; index < 10; index++) {
+
+                if (index % 2 == 0) { //odd
+                    odd.Append(pattern[index]);
                 }
-                else
-                {
-                    evenSum += ((byte)p[i]) - 48;
+                else {
+                    even.Append(pattern[index]);
                 }
-                isOdd = !isOdd;
+
             }
 
-            // Digits are weighted from the right, 3 for odd positions and 1 for even; for "12",
-            // 2*3+1=7 gives check digit 3.
-            sum = oddSum * 3 + evenSum;
+            left = odd.ToString();
+            right = even.ToString();
 
-            int checkDigit = sum % 10;
-            if (checkDigit != 0)
-            {
+        }
+        else {
+
+            left = String.Empty;
+            right = String.Empty;
+        }
+    }
+
+    /// <summary>
+    /// Weights are counted from the rightmost digit, which gets 3. For "123": (3 + 1) * 3 + 2 = 14,
+    /// and 10 - 4 gives check digit 6. A sum ending in 0 gives check digit 0. Null or empty input
+    /// gives null.
+    /// </summary>
+    private string ComputeMod10Checksum(string digits) {
+
+        if (digits != null && digits.Length > 0) {
+            int evenSum = 0, oddSum = 0;
+            bool odd = true;
+            int index;
+            int length = digits.Length;
+            for (index = length - 1; index >= 0; index--) {
+
+                if (odd) {
+                    // Subtracting 48 turns an ASCII digit into its value. Non-digit characters are
+                    // not rejected.
+                    oddSum += (byte)digits[index] - 48;
+                }
+                else {
+                    evenSum += (byte)digits[index] - 48;
+                }
+
+                odd = !odd;
+            }
+
+            index = oddSum * 3 + evenSum;
+            int checkDigit = index % 10;
+
+            if (checkDigit != 0) {
                 checkDigit = 10 - checkDigit;
             }
 
-
             return checkDigit.ToString();
         }
-        else
-        {
-            return null;
-        }
 
-
-
+        return null;
     }
-
 
 }

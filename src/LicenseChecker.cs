@@ -98,7 +98,7 @@ internal sealed class LicenseChecker {
         // length unchanged only when the inserted string is one character long.
         int position = random.Next(0, text.Length);
         StringBuilder builder = new StringBuilder(text);
-        builder.Insert(position, StringTable.ew(1490754741));
+        builder.Insert(position, StringTable.Get(1490754741));
         builder.Remove(position + 1, 1);
 
         return builder.ToString();

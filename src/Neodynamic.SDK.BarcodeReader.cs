@@ -1,9 +1,9 @@
 internal sealed class EncodedStrings
 {
-    internal static readonly string ValueFirst = StringTable.ew(1490747778);
-    internal static readonly string ValueSecond = StringTable.ew(1490747897);
-    internal static readonly string ValueThird = StringTable.ew(1490747879);
-    internal static readonly string ValueFourth = StringTable.ew(1490747852);
+    internal static readonly string ValueFirst = StringTable.Get(1490747778);
+    internal static readonly string ValueSecond = StringTable.Get(1490747897);
+    internal static readonly string ValueThird = StringTable.Get(1490747879);
+    internal static readonly string ValueFourth = StringTable.Get(1490747852);
 }
 /// <summary>
 /// Decodes base-32 text as a little-endian bit stream: each character adds 5 bits above the bits
@@ -11,7 +11,7 @@ internal sealed class EncodedStrings
 /// </summary>
 internal sealed class Base32Decoder
 {
-    private static string alphabet = StringTable.ew(1490753153);
+    private static string alphabet = StringTable.Get(1490753153);
     public static byte[] DecodeBase32(string text)
     {
         // Output length is whole bytes only; leftover bits are dropped, e.g. 8 characters give 40

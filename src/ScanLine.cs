@@ -214,7 +214,7 @@ internal sealed class ScanLine
             }
 
             // The key depends only on the widths of the dark runs and their order.
-            return ArrayIndexUtil.KeyOf(arrData);
+            return HashCombiner.HashSequence(arrData);
         }
 
         return -1;

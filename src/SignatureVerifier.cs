@@ -5,6 +5,12 @@ sealed class SignatureVerifier {
 
     ModularNumber publicKey;
 
+    public SignatureVerifier(System.Byte[] prime, System.Byte[] generator, System.Byte[] publicKey) {
+        this.prime = new ModularNumber(prime);
+        this.generator = new ModularNumber(generator);
+        this.publicKey = new ModularNumber(publicKey);
+    }
+
     public System.Boolean VerifySignature(System.Byte[] data, System.Byte[] signature) {
         System.Int32 half = signature.Length / 2;
         System.Byte[] firstBytes = new System.Byte[half];

@@ -218,12 +218,12 @@ namespace Neodynamic.SDK.BarcodeReader
                         {
                                 // Checked before the image, so an empty Symbology list is reported
                                 // even when the image is also null.
-                                throw new BarcodeReaderException(ResourceMessages.GetString(1490753076));
+                                throw new BarcodeReaderException(StringTable.Get(1490753076));
                         }
 
                         if (image == null)
                         {
-                                throw new System.ArgumentNullException(ResourceMessages.GetString(1490753214));
+                                throw new System.ArgumentNullException(StringTable.Get(1490753214));
                         }
 
 
@@ -232,7 +232,7 @@ namespace Neodynamic.SDK.BarcodeReader
                                 // The stored result marks this instance as trial or licensed for
                                 // all later scans, because _voidFirstUse is cleared straight
                                 // after.
-                                _isTrial = SdkHelper.CheckLicense(_licenseOwner, _licenseKey, SdkHelper.KeyOne, SdkHelper.KeyTwo, SdkHelper.KeyThree);
+                                _isTrial = LicenseChecker.CheckLicense(_licenseOwner, _licenseKey, LicenseChecker.KeyOne, LicenseChecker.KeyTwo, LicenseChecker.KeyThree);
                                 _voidFirstUse = false;
                         }
 
@@ -247,14 +247,14 @@ namespace Neodynamic.SDK.BarcodeReader
 
                         // Each decoder is created at most once per call, on first use. It is then
                         // reused across all scanlines and both passes of this scan.
-                        SymbologyDecoder currDecoding = null;
+                        BarcodeDecoder currDecoding = null;
                         Code39Decoder decodingCode39 = null;
                         Code93Decoder decodingCode93 = null;
                         Code128Decoder decodingCode128 = null;
                         Code128Decoder decodingCode128Gs1 = null;
                         EanUpcDecoder decodingEan13 = null;
                         EanUpcDecoder decodingUpcA = null;
-                        Ean8Decoder decodingEan8 = null;
+                        Ean8Reader decodingEan8 = null;
                         UpcEDecoder decodingUpcE = null;
                         Code39Decoder decodingCode39TriOptic = null;
                         CodabarDecoder decodingCodabar = null;
@@ -354,7 +354,7 @@ namespace Neodynamic.SDK.BarcodeReader
                                 short scanDirection = -1;
                                 // One run buffer is reused for every scanline of this pass and
                                 // reloaded from each line.
-                                DecodeContext binaryBitmap = new DecodeContext(null);
+                                ScanLine binaryBitmap = new ScanLine(null);
 
                                 //perform decoding foreach scanline...
                                 while (scannedDistance <= scanTo)
@@ -470,7 +470,7 @@ namespace Neodynamic.SDK.BarcodeReader
                                                                         {
                                                                                 if (decodingEan8 == null)
                                                                                 {
-                                                                                        decodingEan8 = new Ean8Decoder(false);
+                                                                                        decodingEan8 = new Ean8Reader(false);
                                                                                 }
                                                                                 currDecoding = decodingEan8;
                                                                         }
@@ -763,7 +763,7 @@ namespace Neodynamic.SDK.BarcodeReader
                         {
                                 foreach (BarcodeScanResult sc in rv)
                                 {
-                                        sc.text = SdkHelper.Scramble(sc.text);
+                                        sc.text = LicenseChecker.Scramble(sc.text);
                                 }
                         }
                 }
@@ -773,8 +773,8 @@ namespace Neodynamic.SDK.BarcodeReader
         /// </summary>
         private void SetLicenseByConfig()
         {
-            _licenseOwner = ConfigurationManager.AppSettings[ConfigKeys.ValueThird];
-            _licenseKey = ConfigurationManager.AppSettings[ConfigKeys.ValueFourth];
+            _licenseOwner = ConfigurationManager.AppSettings[EncodedStrings.ValueThird];
+            _licenseKey = ConfigurationManager.AppSettings[EncodedStrings.ValueFourth];
         }
 
         #endregion

@@ -69,7 +69,7 @@ namespace Neodynamic.SDK.BarcodeReader
         /// </summary>
         public override int GetHashCode()
         {
-            return HashHelper.HashPair(this.Symbology, this.Text);
+            return HashCombiner.HashPair(this.Symbology, this.Text);
         }
     }
 }
