@@ -5,14 +5,8 @@ using Neodynamic.SDK.BarcodeReader;
 // Prints one line per barcode found: Symbology<TAB>Text.
 class Program
 {
-    static int Main(string[] args)
+    static void Main(string[] args)
     {
-        if (args.Length < 2)
-        {
-            Console.Error.WriteLine("Usage: ScanImage IMAGE SYMBOLOGY [SYMBOLOGY...]");
-            return 1;
-        }
-
         BarcodeReader reader = new BarcodeReader();
         for (int i = 1; i < args.Length; i++)
         {
@@ -23,7 +17,5 @@ class Program
         {
             Console.WriteLine(result.Symbology + "\t" + result.Text);
         }
-
-        return 0;
     }
 }

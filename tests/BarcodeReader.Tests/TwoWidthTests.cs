@@ -55,8 +55,7 @@ public class TwoWidthTests
     [Fact]
     public void ReadsIndustrial2of5AndNotAsInterleaved()
     {
-        BarcodeReader reader = Reader(Symbology.Industrial2of5);
-        Assert.Equal(new[] { "1234567" }, Found(reader, "industrial2of5.png"));
+        Assert.Equal(new[] { "1234567" }, Found(Reader(Symbology.Industrial2of5), "industrial2of5.png"));
         Assert.Empty(Found(Reader(Symbology.Interleaved2of5), "industrial2of5.png"));
     }
 
