@@ -581,9 +581,10 @@ internal sealed class Code128Decoder : BarcodeDecoder
                     if ((current + 1) < len)
                     {
                         temp = p[(current + 1)];
-                        // The value 303 followed by another 303 switches the extended mode (adding
-                        // 128) on or off; a single 303 applies it to the next character only.
-                        if (temp == 303 || temp == 303)
+                        // The value 303 followed by another FNC4 code word (101 in code set A, 100
+                        // in code set B) switches the extended mode (adding 128) on or off; a
+                        // single 303 applies it to the next character only.
+                        if (temp == 101 && ccOriginal == 103 || temp == 100 && ccOriginal == 104)
                         {
                             if (lookAhead == 2)
                             {
@@ -613,6 +614,10 @@ internal sealed class Code128Decoder : BarcodeDecoder
                         if (lookAhead > 0)
                         {
                             s.Append((char)(128 + cc));
+                            if (lookAhead == 1)
+                            {
+                                lookAhead = 0;
+                            }
                         }
                         else
                         {

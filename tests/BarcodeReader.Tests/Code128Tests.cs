@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Linq;
 using Neodynamic.SDK.BarcodeReader;
 using Xunit;
@@ -24,6 +25,17 @@ public class Code128Tests
     public void ReadsCodeSetC()
     {
         Assert.Equal(new[] { "1234567890" }, Found(Reader(Symbology.Code128), "code128-digits.png"));
+    }
+
+    // Start B, FNC4 (100) once or twice, 'A' (33), 'B' (34), 'C' (35), the check word and the
+    // stop, as module widths drawn 2 pixels a module.
+    [Theory]
+    [InlineData("211214 114131 111323 131123 131321 114131 2331112", "\u00C1BC")]
+    [InlineData("211214 114131 114131 111323 131123 131321 111341 2331112", "\u00C1\u00C2\u00C3")]
+    public void AddsFnc4ToTheNextCharacterOrUpToTheNextDoubleFnc4(string modules, string text)
+    {
+        Bitmap symbol = Draw(modules.Replace(" ", "").Select(m => 2 * (m - '0')));
+        Assert.Equal(new[] { text }, Found(Reader(Symbology.Code128), symbol));
     }
 
     [Fact]

@@ -55,6 +55,31 @@ static class Scanning
     }
 
     /// <summary>
+    /// Draws bars and spaces in turn, starting with a bar, of the given pixel widths, with
+    /// 24-pixel quiet zones.
+    /// </summary>
+    internal static Bitmap Draw(IEnumerable<int> widths)
+    {
+        Bitmap image = new Bitmap(48 + widths.Sum(), 40);
+        using (Graphics graphics = Graphics.FromImage(image))
+        {
+            graphics.Clear(Color.White);
+            int x = 24;
+            bool bar = true;
+            foreach (int width in widths)
+            {
+                if (bar)
+                {
+                    graphics.FillRectangle(Brushes.Black, x, 0, width, 40);
+                }
+                x += width;
+                bar = !bar;
+            }
+        }
+        return image;
+    }
+
+    /// <summary>
     /// The trial alteration inserts the trial mark at some position and drops the character
     /// after it.
     /// </summary>

@@ -7,27 +7,11 @@ using static Scanning;
 public class TwoWidthTests
 {
     /// <summary>
-    /// Draws bars and spaces in turn, starting with a bar, from narrow ('0') and wide ('1')
-    /// elements: 2 and 6 pixels, with 24-pixel quiet zones.
+    /// Draws narrow ('0') and wide ('1') elements as 2 and 6 pixels.
     /// </summary>
     static Bitmap Draw(string elements)
     {
-        Bitmap image = new Bitmap(48 + elements.Sum(e => e == '1' ? 6 : 2), 40);
-        using (Graphics graphics = Graphics.FromImage(image))
-        {
-            graphics.Clear(Color.White);
-            int x = 24;
-            for (int i = 0; i < elements.Length; i++)
-            {
-                int width = elements[i] == '1' ? 6 : 2;
-                if (i % 2 == 0)
-                {
-                    graphics.FillRectangle(Brushes.Black, x, 0, width, 40);
-                }
-                x += width;
-            }
-        }
-        return image;
+        return Scanning.Draw(elements.Select(e => e == '1' ? 6 : 2));
     }
 
     [Fact]
