@@ -109,7 +109,9 @@ using Neodynamic.SDK.BarcodeReader;
 								result = result.Substring(0, result.Length - 1);
 							}
 
-							results.Add(result);
+							// Full ASCII decoding gives null below the minimum length.
+							if (result != null)
+								results.Add(result);
 
 							start = nextStart;
 						}
@@ -127,7 +129,8 @@ using Neodynamic.SDK.BarcodeReader;
 							result = _decodeFullAscii(result);
 						}
 
-						results.Add(result);
+						if (result != null)
+							results.Add(result);
 
 						start = nextStart;
 					}
@@ -261,9 +264,10 @@ using Neodynamic.SDK.BarcodeReader;
                                 {
                                     if (sb.Length > 0)
                                     {
-                                        // Resume point: start plus ten runs per data character,
-                                        // skipping past the symbol so it is not decoded again.
-                                        startResult = start + (sb.Length * incr) + (sb.Length - 1);
+                                        // Resume point: start plus ten runs per character, start
+                                        // and stop included, less the gap the stop lacks: the
+                                        // light run after the symbol, so it is not decoded again.
+                                        startResult = start + ((sb.Length + 2) * incr) - 1;
                                         return sb.ToString();
                                     }
                                     else

@@ -645,6 +645,10 @@ using Neodynamic.SDK.BarcodeReader;
                             }
 
                         }
+                        else if (s[len -3] == '_')
+                        {
+                            pos = len - 3;
+                        }
                         else
                         {
                             pos = len - 2;

@@ -553,7 +553,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
     {
       if (widths.Length == 3 && modules.ToString() != StringTable.Get(1490747614))
       {
-        if (modules[0] == '0' && modules[1] == '1' && modules[1] == '1' || modules[0] == '0' && modules[1] == '1' && modules[1] == '2' || modules[0] == '1' && modules[1] == '0' && modules[1] == '1' || modules[0] == '1' && modules[1] == '0' && modules[1] == '2')
+        if (modules[0] == '0' && modules[1] == '1' && modules[2] == '1' || modules[0] == '0' && modules[1] == '1' && modules[2] == '2' || modules[0] == '1' && modules[1] == '0' && modules[2] == '1' || modules[0] == '1' && modules[1] == '0' && modules[2] == '2')
           return StringTable.Get(1490747614);
       }
       else if (widths.Length == 2 && modules.ToString() != StringTable.Get(1490747592) && (modules[0] == '0' && modules[1] == '1' || modules[0] == '1' && modules[1] == '0'))

@@ -264,8 +264,9 @@ internal sealed class Interleaved2of5Decoder : BarcodeDecoderBase {
 
             }
 
-            // For example, 4 digits give start + 4 * 10 + 7 = start + 47.
-            end = start + digits.Length * (patternLength*2) + 7;
+            // Four start runs, five runs per digit and three stop runs; for example, 4 digits give
+            // start + 4 * 5 + 7 = start + 27.
+            end = start + digits.Length * patternLength + 7;
             return digits.ToString();
         }
         else {

@@ -147,7 +147,7 @@ using Neodynamic.SDK.BarcodeReader;
                         else
                             checksum = _PARITY_038_PATTERNS[parityPattern];
 
-                        string expandedResult = kExpandUPCE(result);
+                        string expandedResult = kExpandUPCE(result, prefix);
 
 						// The check digit implied by parity must equal the one computed over the
 						// UPC-A expansion; e.g. digits 123456 with number system 0 expand to
@@ -164,7 +164,7 @@ using Neodynamic.SDK.BarcodeReader;
 							else
 							{
 								if(this._transmitLeadZeroOnUpcE)
-									result = "0" + result;
+									result = prefix + result;
 
 								if(this._transmitChecksum)
 									result += checksum;
@@ -172,12 +172,13 @@ using Neodynamic.SDK.BarcodeReader;
 
 							hasData = true;
 
-							// When stopOnFirstDecode is set a match is not added and the scan
-							// moves on one run; otherwise it resumes right after the matched end
-							// guard.
-							if(hasData && !this._stopOnFirstDecode)
+							// When stopOnFirstDecode is set the first match ends the scan;
+							// otherwise it resumes right after the matched end guard.
+							if(hasData)
 							{
 								results.Add(result);
+								if(this._stopOnFirstDecode)
+									break;
 								start = leftStart;
 								continue;
 							}
@@ -474,10 +475,11 @@ using Neodynamic.SDK.BarcodeReader;
         }
 
         /// <summary>
-        /// Expands six UPC-E digits to the 11 UPC-A digits plus check digit, using the last UPC-E
-        /// digit to choose the layout; returns null unless the input has exactly six characters.
+        /// Expands six UPC-E digits, after the number system digit, to the 11 UPC-A digits plus
+        /// check digit, using the last UPC-E digit to choose the layout; returns null unless the
+        /// input has exactly six characters.
         /// </summary>
-        private string kExpandUPCE(string upce)
+        private string kExpandUPCE(string upce, char numberSystem)
         {
             string code = null;
 
@@ -492,7 +494,7 @@ using Neodynamic.SDK.BarcodeReader;
                 return null;
             }
 
-            string expanded = "0";
+            string expanded = numberSystem.ToString();
 
             // Last digit 0-2: it becomes the third manufacturer digit, e.g. 123450 -> 0 12 0 0000
             // 345.

@@ -537,12 +537,13 @@ namespace Neodynamic.SDK.BarcodeReader
                                                                                         {
                                                                                                 rv.Add(barcodeScanResult);
 
-                                                                                                if (_barcodeFound != null)
+                                                                                                BarcodeFoundEventHandler barcodeFound = _barcodeFound;
+                                                                                                if (barcodeFound != null)
                                                                                                 {
                                                                                                         // Handlers run synchronously on the scanning thread
                                                                                                         // before scanning resumes. They receive the text
                                                                                                         // before any trial alteration.
-                                                                                                        _barcodeFound.Invoke(this, new BarcodeFoundEventArgs(barcodeScanResult));
+                                                                                                        barcodeFound.Invoke(this, new BarcodeFoundEventArgs(barcodeScanResult));
                                                                                                 }
 
                                                                                                 // Numero Barcodes Process

@@ -67,8 +67,9 @@ namespace Neodynamic.SDK.BarcodeReader
             }
             set
             {
-                // Negative or zero values pass this setter; only the constructor's Validate
-                // rejects EndX at or below StartX.
+                // Only the constructor's Validate rejects EndX at or below StartX.
+                if (value <= 0)
+                    throw new ArgumentException("EndX value must be greater than zero.");
                 if (value > 100)
                     throw new ArgumentException("EndX value must be no greater than 100.");
                 endX = value;
@@ -108,6 +109,8 @@ namespace Neodynamic.SDK.BarcodeReader
             }
             set
             {
+                if (value <= 0)
+                    throw new ArgumentException("EndY value must be greater than zero.");
                 if (value > 100)
                     throw new ArgumentException("EndY value must be no greater than 100.");
                 endY = value;
