@@ -35,7 +35,7 @@ internal static class BitmapHelper
     /// Splits the line at the midpoint of its darkest and lightest levels: 0 for dark, 255 for
     /// light.
     /// </summary>
-    internal static byte[] ConvertToGrayscale(byte[] levels)
+    internal static byte[] ConvertToBinary(byte[] levels)
     {
         int darkest = 255;
         int lightest = 0;

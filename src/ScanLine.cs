@@ -78,16 +78,16 @@ internal sealed class ScanLine
     }
     /// <summary>
     /// Gets the first black run at or after index.  Returns the run and outputs the number of
-    /// black runs from it on (remainingWidth) and its index (i).
+    /// black runs from it on (remainingBlackRuns) and its index (i).
     /// Note: index starts at zero.
     /// </summary>
     /// <param name="index"></param>
-    /// <param name="remainingWidth"></param>
+    /// <param name="remainingBlackRuns"></param>
     /// <param name="i"></param>
     /// <returns></returns>
-    internal BarRun NextRunAfter(int index, out int remainingWidth, out int i)
+    internal BarRun NextRunAfter(int index, out int remainingBlackRuns, out int i)
     {
-        // When nothing is found, i keeps the given index and remainingWidth is 0.
+        // When nothing is found, i keeps the given index and remainingBlackRuns is 0.
         i = index;
         int totalCount = this.elementsList.Count;
         if (index < totalCount)
@@ -104,15 +104,13 @@ internal sealed class ScanLine
             {
                 i = tmpindex;
 
-                // Despite its name, remainingWidth counts dark runs from this one to the end, not
-                // pixels.
-                remainingWidth = this.BlackCount() - CountBlackRunsBefore(tmpindex);
+                remainingBlackRuns = this.BlackCount() - CountBlackRunsBefore(tmpindex);
 
                 return elementsList[tmpindex];
             }
         }
 
-        remainingWidth = 0;
+        remainingBlackRuns = 0;
 
         return new BarRun(-1, -1, false);
         
@@ -132,9 +130,8 @@ internal sealed class ScanLine
         this.width = length;
 
         int moduleStart = 0;
-        // The local isReversed holds whether the current run is dark: a zero byte counts as dark,
-        // any other value as light.
-        bool isReversed = Data[0] == 0;
+        // A zero byte counts as dark, any other value as light.
+        bool isBlack = Data[0] == 0;
 
         int moduleWidth = 1;
         int totalBlacks = 0;
@@ -144,26 +141,26 @@ internal sealed class ScanLine
         // 0,0,255 gives a dark run (0,2) and a light run (2,1).
         for (int i = 1; i < length; i++)
         {
-            if (isReversed == (Data[i] == 0))
+            if (isBlack == (Data[i] == 0))
             {
                 moduleWidth++;
             }
             else
             {
-                elementsList.Add(new BarRun(moduleStart, moduleWidth, isReversed));
-                totalBlacks += isReversed ? 1 : 0;
-                totalWhites += isReversed ? 0 : 1;
+                elementsList.Add(new BarRun(moduleStart, moduleWidth, isBlack));
+                totalBlacks += isBlack ? 1 : 0;
+                totalWhites += isBlack ? 0 : 1;
 
                 moduleStart = i;
-                isReversed = Data[i] == 0;
+                isBlack = Data[i] == 0;
                 moduleWidth = 1;
             }
         }
 
         //add the last element
-        elementsList.Add(new BarRun(moduleStart, moduleWidth, isReversed));
-        totalBlacks += isReversed ? 1 : 0;
-        totalWhites += isReversed ? 0 : 1;
+        elementsList.Add(new BarRun(moduleStart, moduleWidth, isBlack));
+        totalBlacks += isBlack ? 1 : 0;
+        totalWhites += isBlack ? 0 : 1;
 
         //set the values
         this.blackElementsCount = totalBlacks;
@@ -225,15 +222,14 @@ internal sealed class ScanLine
     {
         if (this.elementsList != null && this.elementsList.Count > 0)
         {
-            // Despite its name, this counter holds the dark runs seen before index.
-            int totalWhites = 0;
+            int blackRuns = 0;
             for (int i = 0; i < index; i++)
             {
                 if (this.elementsList[i].isBlack)
-                    totalWhites++;
+                    blackRuns++;
             }
 
-            return totalWhites;
+            return blackRuns;
 
         }
 

@@ -400,7 +400,7 @@ namespace Neodynamic.SDK.BarcodeReader
                                         {
                                                 //binaryBitmap
                                                 byte[] scanlineBytes = BitmapHelper.GetScanlineBytes(image, scanRect, (short)bitmapOrientation, this.Hints.InvertSourceImage);
-                                                byte[] binaryBitmapBuffer = BitmapHelper.ConvertToGrayscale(scanlineBytes);
+                                                byte[] binaryBitmapBuffer = BitmapHelper.ConvertToBinary(scanlineBytes);
 
                                                 if (binaryBitmapBuffer != null)
                                                 {
