@@ -64,7 +64,7 @@ internal sealed class CodabarDecoder : BarcodeDecoderBase
 
     }
 
-    internal override string[] Decode(ScanLine b1, 
+    internal override string[] Decode(ScanLine scanLine, 
                                     byte[] hintDirections, 
                                     BarcodeReaderHints decodingHints, 
                                     out Symbology barcodeType)
@@ -80,7 +80,7 @@ internal sealed class CodabarDecoder : BarcodeDecoderBase
 
         List<string> results = new List<string>();
 
-        int whiteLength = 0;
+        int blackRunCount = 0;
         BarRun rowEl;
 
         int idxInRow = 0;
@@ -102,28 +102,28 @@ internal sealed class CodabarDecoder : BarcodeDecoderBase
 
         // The row keeps its orientation from the previous decoder, so it is brought into the
         // required direction before scanning.
-        if (offsetDirection == 1 && b1.IsInverted())
+        if (offsetDirection == 1 && scanLine.IsInverted())
         {
-            b1.Invert();
+            scanLine.Invert();
         }
-        else if (offsetDirection == 2 && b1.IsInverted() == false)
+        else if (offsetDirection == 2 && scanLine.IsInverted() == false)
         {
-            b1.Invert();
+            scanLine.Invert();
         }
 
         do
         {
-            rowEl = b1.NextRunAfter(idxInRow, out whiteLength, out idxInRow);
+            rowEl = scanLine.NextRunAfter(idxInRow, out blackRunCount, out idxInRow);
 
             //skip rows without any detectable barcodes
-            if (rowEl.startPosition == -1 || whiteLength < (this.minSymbolLength * 4) + 8)
+            if (rowEl.startPosition == -1 || blackRunCount < (this.minSymbolLength * 4) + 8)
             {
                 // The end of the forward pass starts the reversed pass from the first run; in
                 // every other case the loop stops.
                 if (offsetDirection == 1 && hintDirectionsLength == 2)
                 {
                     offsetDirection += 1;
-                    b1.Invert();
+                    scanLine.Invert();
                     idxInRow = 0;
                 }
                 else
@@ -133,7 +133,7 @@ internal sealed class CodabarDecoder : BarcodeDecoderBase
             }
             else
             {
-                r = tryDecode(ref b1, idxInRow, out endOffset);
+                r = tryDecode(ref scanLine, idxInRow, out endOffset);
 
                 // Two extra characters are needed for the start and stop characters around the
                 // data.

@@ -75,7 +75,7 @@ internal sealed class Code128Decoder : BarcodeDecoder
         CODE_TABLE_C[102] = 300;
     }
 
-    internal override string[] Decode(ScanLine b1, 
+    internal override string[] Decode(ScanLine scanLine, 
                                     byte[] hintDirections,
                                     BarcodeReaderHints decodingHints,
                                     out Symbology barcodeType)
@@ -87,7 +87,7 @@ internal sealed class Code128Decoder : BarcodeDecoder
 
         List<string> results = new List<string>();
 
-        int whiteLength = 0;
+        int blackRunCount = 0;
         BarRun rowEl;
 
         int idxInRow = 0;
@@ -105,27 +105,27 @@ internal sealed class Code128Decoder : BarcodeDecoder
         }
 
 
-        if (offsetDirection == 1 && b1.IsInverted())
+        if (offsetDirection == 1 && scanLine.IsInverted())
         {
-            b1.Invert();                
+            scanLine.Invert();                
         }
-        else if (offsetDirection == 2 && b1.IsInverted() == false)
+        else if (offsetDirection == 2 && scanLine.IsInverted() == false)
         {
-            b1.Invert();                
+            scanLine.Invert();                
         }
 
         
         do
         {
-            rowEl = b1.NextRunAfter(idxInRow, out whiteLength, out idxInRow);
+            rowEl = scanLine.NextRunAfter(idxInRow, out blackRunCount, out idxInRow);
 
             //skip rows without any detectable barcodes
-            if (rowEl.startPosition == -1 || whiteLength < (this.minSymbolLength + 3) * 3)
+            if (rowEl.startPosition == -1 || blackRunCount < (this.minSymbolLength + 3) * 3)
             {
                 if (offsetDirection == 1 && hintDirectionsLength == 2)
                 {
                     offsetDirection += 1;
-                    b1.Invert();
+                    scanLine.Invert();
                     idxInRow = 0;
                 }
                 else
@@ -136,7 +136,7 @@ internal sealed class Code128Decoder : BarcodeDecoder
             }
             else
             {
-                r = tryDecode(ref b1, idxInRow, out endOffset);
+                r = tryDecode(ref scanLine, idxInRow, out endOffset);
 
                 if (r != null && r.Length >= this.minSymbolLength)
                 {

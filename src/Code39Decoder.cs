@@ -26,7 +26,7 @@ using Neodynamic.SDK.BarcodeReader;
 		/// Finds Code 39 (or the TriOptic variant when constructed with isCode39F) along the scan
 		/// line, applying minimum-length, mod 43 and full ASCII hints; returns all matches.
 		/// </summary>
-		internal override string[] Decode(ScanLine positionsDataContainer, byte[] options, BarcodeReaderHints hints, out Symbology symbology) {
+		internal override string[] Decode(ScanLine scanLine, byte[] options, BarcodeReaderHints hints, out Symbology symbology) {
 			
 			symbology = Symbology.Code39;
 			
@@ -48,8 +48,8 @@ using Neodynamic.SDK.BarcodeReader;
 
 			List<string> results = new List<string>();
 
-			int validModulesCount = 0;
-            BarRun runDataContainer;
+			int blackRunCount = 0;
+            BarRun run;
             int start = 0;
             string result;
             int nextStart = 0;
@@ -59,21 +59,21 @@ using Neodynamic.SDK.BarcodeReader;
             if (searchModesLength == 1)
                 searchMode = options[0];
             
-            if(searchMode == 1 && positionsDataContainer.IsInverted())
-                positionsDataContainer.Invert();
-            else if(searchMode == 2 && !positionsDataContainer.IsInverted())
-                positionsDataContainer.Invert();
+            if(searchMode == 1 && scanLine.IsInverted())
+                scanLine.Invert();
+            else if(searchMode == 2 && !scanLine.IsInverted())
+                scanLine.Invert();
 
             do{
-                runDataContainer = positionsDataContainer.NextRunAfter(start, out validModulesCount, out start);
+                run = scanLine.NextRunAfter(start, out blackRunCount, out start);
 
                 // Each symbol needs at least the minimum data characters plus start and stop, at
-                // five runs each, so fewer valid modules end the current search mode.
-                if (runDataContainer.startPosition == -1 || validModulesCount <  5 * (this._minTokenLenThreshold + 2) )
+                // five bars each, so fewer dark runs end the current search mode.
+                if (run.startPosition == -1 || blackRunCount <  5 * (this._minTokenLenThreshold + 2) )
                 {
                     if(searchMode == 1 && searchModesLength == 2){
                         searchMode++;
-                        positionsDataContainer.Invert();
+                        scanLine.Invert();
                         start = 0;
                         continue;
                     }else{
@@ -81,7 +81,7 @@ using Neodynamic.SDK.BarcodeReader;
                     }
                 }
                 
-                result = _doDecode(ref positionsDataContainer, start, out nextStart);
+                result = _doDecode(ref scanLine, start, out nextStart);
 
 				if (result != null && result.Length >= this._minTokenLenThreshold)
 				{
@@ -153,11 +153,11 @@ using Neodynamic.SDK.BarcodeReader;
         /// begin with the start/stop pattern, and maps each character until the next start/stop;
         /// returns null if any pattern is unknown.
         /// </summary>
-        private string _doDecode(ref ScanLine positionsDataContainer, int start, out int startResult){
+        private string _doDecode(ref ScanLine scanLine, int start, out int startResult){
 			
             startResult = start;
 
-            int dataLength = positionsDataContainer.Runs().Count;
+            int dataLength = scanLine.Runs().Count;
             BarRun counterRune;
             int charHeight = 0;
             const int charLength = 9;
@@ -169,7 +169,7 @@ using Neodynamic.SDK.BarcodeReader;
 
             for (int nextStart = start; nextStart < dataLength; nextStart++)
             {
-                counterRune = positionsDataContainer.Runs()[nextStart];
+                counterRune = scanLine.Runs()[nextStart];
 
                 // A character is nine runs; at the final run only eight have been collected, so
                 // the last run completes the character.

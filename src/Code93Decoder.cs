@@ -54,7 +54,7 @@ using Neodynamic.SDK.BarcodeReader;
             this._FullAsciiSymbols['+'] = "+";
         }
 
-        internal override string[] Decode(ScanLine positionsDataContainer, byte[] options, BarcodeReaderHints hints, out Symbology symbology) {
+        internal override string[] Decode(ScanLine scanLine, byte[] options, BarcodeReaderHints hints, out Symbology symbology) {
 			
 			symbology = Symbology.Code93;
 
@@ -63,8 +63,8 @@ using Neodynamic.SDK.BarcodeReader;
 
             List<string> results = new List<string>();
 
-            int validModulesCount = 0;
-            BarRun runDataContainer;
+            int blackRunCount = 0;
+            BarRun run;
             int start = 0;
             string result;
             int nextStart = 0;
@@ -75,22 +75,22 @@ using Neodynamic.SDK.BarcodeReader;
                 searchMode = options[0];
             
             
-            if(searchMode == 1 && positionsDataContainer.IsInverted())
-                positionsDataContainer.Invert();
-            else if(searchMode == 2 && !positionsDataContainer.IsInverted())
-                positionsDataContainer.Invert();
+            if(searchMode == 1 && scanLine.IsInverted())
+                scanLine.Invert();
+            else if(searchMode == 2 && !scanLine.IsInverted())
+                scanLine.Invert();
 
             do
             {
-                runDataContainer = positionsDataContainer.NextRunAfter(start, out validModulesCount, out start);
+                run = scanLine.NextRunAfter(start, out blackRunCount, out start);
 
                 // A symbol needs the minimum data characters plus start, stop and a check
-                // character at three valid modules each; fewer end the current search mode.
-                if(runDataContainer.startPosition == -1 || validModulesCount < 3 *  (this.minTokenLenThreshold + 3))
+                // character at three bars each; fewer end the current search mode.
+                if(run.startPosition == -1 || blackRunCount < 3 *  (this.minTokenLenThreshold + 3))
                 {
                     if(searchMode == 1 && searchModesLength == 2){
                         searchMode++;
-                        positionsDataContainer.Invert();
+                        scanLine.Invert();
                         start = 0;
                         continue;
                     }else{
@@ -98,7 +98,7 @@ using Neodynamic.SDK.BarcodeReader;
                     }
                 }
 
-                result = _DoDecode(ref positionsDataContainer, start, out nextStart);
+                result = _DoDecode(ref scanLine, start, out nextStart);
 
                 // The result must hold the minimum data length plus the two check characters.
                 if (result != null && result.Length >= this.minTokenLenThreshold + 2)
@@ -141,11 +141,11 @@ using Neodynamic.SDK.BarcodeReader;
         /// Splits runs into six-run characters, requires the first to be the start/stop pattern,
         /// and maps characters until the next start/stop; unknown patterns end decoding with null.
         /// </summary>
-        private string _DoDecode(ref ScanLine positionsDataContainer, int start, out int startResult)
+        private string _DoDecode(ref ScanLine scanLine, int start, out int startResult)
         {
             startResult = start;
 
-            int dataLength = positionsDataContainer.Runs().Count;
+            int dataLength = scanLine.Runs().Count;
             BarRun counterRune;
 
             const int charLength = 6;
@@ -158,7 +158,7 @@ using Neodynamic.SDK.BarcodeReader;
 
             for (int nextStart = start; nextStart < dataLength; nextStart++)
             {
-                counterRune = positionsDataContainer.Runs()[nextStart];
+                counterRune = scanLine.Runs()[nextStart];
 
                 if (counterRunes.Count == charLength || (counterRunes.Count == (charLength - 1) && nextStart == dataLength - 1))
                 {

@@ -22,7 +22,7 @@ sealed class Ean8Reader : BarcodeDecoder {
         symbology = Neodynamic.SDK.BarcodeReader.Symbology.Ean8;
         transmitChecksum = hints.EanUpcTransmitChecksum;
         System.Collections.Generic.List<System.String> results = new System.Collections.Generic.List<System.String>();
-        System.Int32 quietZone = 0;
+        System.Int32 blackRunCount = 0;
         BarRun run;
         System.Int32 position = 0;
         System.String text = null;
@@ -39,8 +39,8 @@ sealed class Ean8Reader : BarcodeDecoder {
             scanLine.Invert();
         }
         do {
-            run = scanLine.NextRunAfter(position, out quietZone, out position);
-            if (run.startPosition == -1 || quietZone < 21) {
+            run = scanLine.NextRunAfter(position, out blackRunCount, out position);
+            if (run.startPosition == -1 || blackRunCount < 21) {
                 if (direction != 1 || directionCount != 2) {
                     break;
                 }

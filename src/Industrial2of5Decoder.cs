@@ -32,7 +32,7 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
 
     }
 
-    internal override string[] Decode(ScanLine b1, 
+    internal override string[] Decode(ScanLine scanLine, 
                                     byte[] hintDirections, 
                                     BarcodeReaderHints decodingHints, 
                                     out Symbology barcodeType)
@@ -46,7 +46,7 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
 
         List<string> results = new List<string>();
 
-        int whiteLength = 0;
+        int blackRunCount = 0;
         BarRun rowEl;
 
         int idxInRow = 0;
@@ -64,26 +64,26 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
         }
 
 
-        if (offsetDirection == 1 && b1.IsInverted())
+        if (offsetDirection == 1 && scanLine.IsInverted())
         {
-            b1.Invert();
+            scanLine.Invert();
         }
-        else if (offsetDirection == 2 && b1.IsInverted() == false)
+        else if (offsetDirection == 2 && scanLine.IsInverted() == false)
         {
-            b1.Invert();
+            scanLine.Invert();
         }
 
         do
         {
-            rowEl = b1.NextRunAfter(idxInRow, out whiteLength, out idxInRow);
+            rowEl = scanLine.NextRunAfter(idxInRow, out blackRunCount, out idxInRow);
 
             //skip rows without any detectable barcodes
-            if (rowEl.startPosition == -1 || whiteLength < (this.minSymbolLength * 5) + 6)
+            if (rowEl.startPosition == -1 || blackRunCount < (this.minSymbolLength * 5) + 6)
             {
                 if (offsetDirection == 1 && hintDirectionsLength == 2)
                 {
                     offsetDirection += 1;
-                    b1.Invert();
+                    scanLine.Invert();
                     idxInRow = 0;
                 }
                 else
@@ -94,7 +94,7 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
             }
             else
             {
-                r = tryDecode(ref b1, idxInRow, out endOffset);
+                r = tryDecode(ref scanLine, idxInRow, out endOffset);
 
                 if (r != null && r.Length >= this.minSymbolLength)
                 {

@@ -75,7 +75,7 @@ using Neodynamic.SDK.BarcodeReader;
 		/// Returns every UPC-E found on the line, or only the first match when stopOnFirstDecode is
 		/// set; an empty array when nothing decodes.
 		/// </summary>
-		internal override string[] Decode(ScanLine positionsDataContainer, byte[] options, BarcodeReaderHints hints, out Symbology symbology) {
+		internal override string[] Decode(ScanLine scanLine, byte[] options, BarcodeReaderHints hints, out Symbology symbology) {
 			
 			symbology = Symbology.UpcE;
 
@@ -85,8 +85,8 @@ using Neodynamic.SDK.BarcodeReader;
             
             List<string> results = new List<string>();
 
-			int validModulesCount = 0;
-            BarRun runDataContainer;
+			int blackRunCount = 0;
+            BarRun run;
             int start = 0;
             string result;
             int leftStart = 0;
@@ -103,21 +103,21 @@ using Neodynamic.SDK.BarcodeReader;
             
             // Mode 1 scans the line non-inverted and mode 2 inverted, so the line is brought into
             // the state the mode expects before searching.
-            if(searchMode == 1 && positionsDataContainer.IsInverted())
-                positionsDataContainer.Invert();
-            else if(searchMode == 2 && !positionsDataContainer.IsInverted())
-                positionsDataContainer.Invert();
+            if(searchMode == 1 && scanLine.IsInverted())
+                scanLine.Invert();
+            else if(searchMode == 2 && !scanLine.IsInverted())
+                scanLine.Invert();
 
             do{
-                runDataContainer = positionsDataContainer.NextRunAfter(start, out validModulesCount, out start);
+                run = scanLine.NextRunAfter(start, out blackRunCount, out start);
 
-                // With no further run or fewer than 16 valid modules left, the current mode is
+                // With no further run or fewer than 16 dark runs left, the current mode is
                 // exhausted; the second mode is tried only when two modes were requested.
-                if(runDataContainer.startPosition == -1 || validModulesCount < 16)
+                if(run.startPosition == -1 || blackRunCount < 16)
                 {
                     if(searchMode == 1 && searchModesLength == 2){
                         searchMode++;
-                        positionsDataContainer.Invert();
+                        scanLine.Invert();
                         start = 0;
                         continue;
                     }else{
@@ -125,7 +125,7 @@ using Neodynamic.SDK.BarcodeReader;
                     }
                 }
                 
-                result = _doDecode(ref positionsDataContainer, start, out leftStart, out parityPattern);
+                result = _doDecode(ref scanLine, start, out leftStart, out parityPattern);
 
                 if(result != null && result.Length == 6)
                 {
@@ -200,12 +200,12 @@ using Neodynamic.SDK.BarcodeReader;
         /// Decodes one symbol starting at run index start; returns the six data digits with parity
         /// set to their L/G string and startResult just past the end guard, or null.
         /// </summary>
-        private string _doDecode(ref ScanLine positionsDataContainer, int start, out int startResult, out string parity){
+        private string _doDecode(ref ScanLine scanLine, int start, out int startResult, out string parity){
 
             startResult = start;
             parity = null;
 
-            int dataLength = positionsDataContainer.Runs().Count;
+            int dataLength = scanLine.Runs().Count;
 
             // 3 guard runs + 6 digits x 4 runs + 6 end-guard runs = 33 runs, so fewer remaining
             // runs cannot hold a symbol.
@@ -222,11 +222,11 @@ using Neodynamic.SDK.BarcodeReader;
             int nextStart = start;
 
             //leftStart
-			counterRunes.Add(positionsDataContainer.Runs()[nextStart].width);
+			counterRunes.Add(scanLine.Runs()[nextStart].width);
 			nextStart++;
-			counterRunes.Add(positionsDataContainer.Runs()[nextStart].width);
+			counterRunes.Add(scanLine.Runs()[nextStart].width);
             nextStart++;
-            counterRunes.Add(positionsDataContainer.Runs()[nextStart].width);
+            counterRunes.Add(scanLine.Runs()[nextStart].width);
             nextStart++;
 
 
@@ -244,7 +244,7 @@ using Neodynamic.SDK.BarcodeReader;
             for (int i = 1; i <= 6; i++)
             {
                 //leftPart
-				charBlockCurEncoded = _getStartLeftCharByCurMode(ref positionsDataContainer, nextStart);
+				charBlockCurEncoded = _getStartLeftCharByCurMode(ref scanLine, nextStart);
 				nextStart += 4;
 
 				if (_L_CODES_PATTERNS.ContainsKey(charBlockCurEncoded))
@@ -267,17 +267,17 @@ using Neodynamic.SDK.BarcodeReader;
 
 
             //rightStart
-			counterRunes.Add(positionsDataContainer.Runs()[nextStart].width);
+			counterRunes.Add(scanLine.Runs()[nextStart].width);
 			nextStart++;
-			counterRunes.Add(positionsDataContainer.Runs()[nextStart].width);
+			counterRunes.Add(scanLine.Runs()[nextStart].width);
 			nextStart++;
-			counterRunes.Add(positionsDataContainer.Runs()[nextStart].width);
+			counterRunes.Add(scanLine.Runs()[nextStart].width);
 			nextStart++;
-            counterRunes.Add(positionsDataContainer.Runs()[nextStart].width);
+            counterRunes.Add(scanLine.Runs()[nextStart].width);
             nextStart++;
-            counterRunes.Add(positionsDataContainer.Runs()[nextStart].width);
+            counterRunes.Add(scanLine.Runs()[nextStart].width);
             nextStart++;
-            counterRunes.Add(positionsDataContainer.Runs()[nextStart].width);
+            counterRunes.Add(scanLine.Runs()[nextStart].width);
             nextStart++;
 
             charBlockCurEncoded = _demodulizeCharBlock(counterRunes.ToArray());
@@ -428,13 +428,13 @@ using Neodynamic.SDK.BarcodeReader;
 
         }
 		
-		private string _getStartLeftCharByCurMode(ref ScanLine positionsDataContainer, int start)
+		private string _getStartLeftCharByCurMode(ref ScanLine scanLine, int start)
         {
 			int[] counterRunes = new int[4];
 
 			for (int i = 0; i < 4; i++)
 			{
-				counterRunes[i] = positionsDataContainer.Runs()[start + i].width;
+				counterRunes[i] = scanLine.Runs()[start + i].width;
 			}
 
             return _demodulizeCharBlock(counterRunes);
