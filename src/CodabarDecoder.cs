@@ -202,8 +202,8 @@ internal sealed class CodabarDecoder : BarcodeDecoderBase
 
         List<int> rowWidths = new List<int>();
 
-        int patternStart = 0;
-        int patternEnd = 0;
+        int narrowWidth = 0;
+        int wideWidth = 0;
 
         StringBuilder result = new StringBuilder();
         string decodedChar = null;
@@ -222,8 +222,8 @@ internal sealed class CodabarDecoder : BarcodeDecoderBase
                     rowWidths.Add(el.width);
                 }
 
-                ComputeThresholds(rowWidths.ToArray(), out patternStart, out patternEnd);
-                decodedChar = decodePattern(rowWidths.ToArray(), patternStart, patternEnd);
+                ComputeThresholds(rowWidths.ToArray(), out narrowWidth, out wideWidth);
+                decodedChar = decodePattern(rowWidths.ToArray(), narrowWidth, wideWidth);
                 // A '-' in the decoded pattern means a width matched neither the narrow nor the
                 // wide width, so decoding stops at the first bad character.
                 if (decodedChar.Length > 0 && decodedChar.IndexOf('-') == -1)
@@ -233,7 +233,7 @@ internal sealed class CodabarDecoder : BarcodeDecoderBase
                     if (patternState == 7)
                     {
                         //validate we do have a tight gap (x) after the pattern
-                        if (el.width < patternStart * 0.5 || el.width > patternEnd * 1.5)
+                        if (el.width < narrowWidth * 0.5 || el.width > wideWidth * 1.5)
                         {
                             break;
                         }

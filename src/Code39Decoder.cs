@@ -159,11 +159,11 @@ using Neodynamic.SDK.BarcodeReader;
 
             int dataLength = scanLine.Runs().Count;
             BarRun counterRune;
-            int charHeight = 0;
+            int narrowWidth = 0;
             const int charLength = 9;
-            int charHeightPlus1 = 0;
+            int wideWidth = 0;
             List<int> counterRunes = new List<int>();
-            string charBlockhexCode = null;
+            string charBlockPattern = null;
 
             StringBuilder wipBuffer = new StringBuilder();
 
@@ -181,20 +181,20 @@ using Neodynamic.SDK.BarcodeReader;
                     }
 
                     //calc the character block height
-                    this.CALC_CURRENT_CHARBLOCK_DOUBLE_HEIGHT(counterRunes.ToArray(), out charHeight, out charHeightPlus1);
+                    this._CalcNarrowAndWideWidths(counterRunes.ToArray(), out narrowWidth, out wideWidth);
 
-                    charBlockhexCode = this.DEMODULIZE_CHARBLOCK(counterRunes.ToArray(), charHeight, charHeightPlus1);
+                    charBlockPattern = this._DemodulizeCharBlock(counterRunes.ToArray(), narrowWidth, wideWidth);
                     
-                    if (charBlockhexCode.Length > 0 && charBlockhexCode.IndexOf('-') == -1)
+                    if (charBlockPattern.Length > 0 && charBlockPattern.IndexOf('-') == -1)
                     {
-                        wipBuffer.Append(charBlockhexCode);
+                        wipBuffer.Append(charBlockPattern);
 
                         if (counterRunes.Count == charLength)
                         {
 							// The run after a character is the inter-character gap; it must be at
 							// least half the narrow width and under ten of them, otherwise the
 							// symbol ends here.
-							if (counterRune.width >= (charHeight * 0.5) && counterRune.width < (10 * charHeight))
+							if (counterRune.width >= (narrowWidth * 0.5) && counterRune.width < (10 * narrowWidth))
 							{
 								wipBuffer.Append("n");
 							}
@@ -207,7 +207,7 @@ using Neodynamic.SDK.BarcodeReader;
 
                         counterRunes.Clear();
 
-						charBlockhexCode = null;
+						charBlockPattern = null;
                     }
                     else{
                         
@@ -255,12 +255,12 @@ using Neodynamic.SDK.BarcodeReader;
                                 break;
                             }
 
-                            string hex = wipResult.Substring(i, charLength);
+                            string pattern = wipResult.Substring(i, charLength);
                             
 
-                            if (this._CODE39_CODES_PATTERNS.ContainsKey(hex))
+                            if (this._CODE39_CODES_PATTERNS.ContainsKey(pattern))
                             {
-                                if (hex == stopPattern)
+                                if (pattern == stopPattern)
                                 {
                                     if (sb.Length > 0)
                                     {
@@ -277,7 +277,7 @@ using Neodynamic.SDK.BarcodeReader;
                                 }
                                 else
                                 {
-                                   sb.Append(this._CODE39_CODES_PATTERNS[hex]);
+                                   sb.Append(this._CODE39_CODES_PATTERNS[pattern]);
                                 }
                             }
                             else
@@ -415,7 +415,7 @@ using Neodynamic.SDK.BarcodeReader;
 
         /// <summary>
         /// Fills the table with the nine-element pattern of each Code 39 character, start/stop
-        /// '*' included, written as DEMODULIZE_CHARBLOCK writes it ('n' narrow, 'w' wide).
+        /// '*' included, written as _DemodulizeCharBlock writes it ('n' narrow, 'w' wide).
         /// </summary>
         private void CONSTRUCT_CODE39_DECODER_PATTERNS(ref Dictionary<string, string> patterns)
         {
@@ -438,19 +438,19 @@ using Neodynamic.SDK.BarcodeReader;
         }
 
         /// <summary>
-        /// charHeight is the narrow width and charHeightPlus1 the wide width of the character.
+        /// Gives the narrow and the wide width of the character.
         /// </summary>
-        private void CALC_CURRENT_CHARBLOCK_DOUBLE_HEIGHT(int[] runs, out int charHeight, out int charHeightPlus1)
+        private void _CalcNarrowAndWideWidths(int[] runs, out int narrowWidth, out int wideWidth)
         {
-            ComputeThresholds(runs, out charHeight, out charHeightPlus1);
+            ComputeThresholds(runs, out narrowWidth, out wideWidth);
         }
 
         /// <summary>
         /// One character per run: 'n' narrow, 'w' wide, '-' for neither.
         /// </summary>
-        private string DEMODULIZE_CHARBLOCK(int[] runs, int charHeight, int charHeightPlus1)
+        private string _DemodulizeCharBlock(int[] runs, int narrowWidth, int wideWidth)
         {
-            return decodePattern(runs, charHeight, charHeightPlus1).Replace('0', 'n').Replace('1', 'w');
+            return decodePattern(runs, narrowWidth, wideWidth).Replace('0', 'n').Replace('1', 'w');
         }
 
         /// <summary>

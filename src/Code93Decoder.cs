@@ -154,7 +154,7 @@ using Neodynamic.SDK.BarcodeReader;
 
             StringBuilder wipBuffer = new StringBuilder();
             
-            string charBlockhexCode = null;
+            string charBlockPattern = null;
 
             for (int nextStart = start; nextStart < dataLength; nextStart++)
             {
@@ -168,11 +168,11 @@ using Neodynamic.SDK.BarcodeReader;
                     }
 
 
-                    charBlockhexCode = this._DemodulizeCharBlock(counterRunes.ToArray());
+                    charBlockPattern = this._DemodulizeCharBlock(counterRunes.ToArray());
 
-                    if (charBlockhexCode.Length > 0 && charBlockhexCode.IndexOf('-') == -1)
+                    if (charBlockPattern.Length > 0 && charBlockPattern.IndexOf('-') == -1)
                     {
-                        wipBuffer.Append(charBlockhexCode);
+                        wipBuffer.Append(charBlockPattern);
                     }
                     else {
                         break;
@@ -214,10 +214,10 @@ using Neodynamic.SDK.BarcodeReader;
                             break;
                         }
 
-                        string hexSeq = wipResult.Substring(i, charLength);
+                        string pattern = wipResult.Substring(i, charLength);
 
 
-                        if (hexSeq == StringTable.Get(1490748101))
+                        if (pattern == StringTable.Get(1490748101))
                         {
                             if (sb.Length > 0)
                             {
@@ -233,14 +233,14 @@ using Neodynamic.SDK.BarcodeReader;
                         }
                         else
                         {
-                            if (!this._CODE93_CODES_PATTERNS.ContainsKey(hexSeq))
+                            if (!this._CODE93_CODES_PATTERNS.ContainsKey(pattern))
                             {
                                 break;
                             }
 
 
 
-                            sb.Append(this._CODE93_CODES_PATTERNS[hexSeq]);
+                            sb.Append(this._CODE93_CODES_PATTERNS[pattern]);
 
                         }
 

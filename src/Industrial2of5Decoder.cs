@@ -144,8 +144,8 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
 
         List<int> rowWidths = new List<int>();
 
-        int patternStart = 0;
-        int patternEnd = 0;
+        int narrowWidth = 0;
+        int wideWidth = 0;
 
         StringBuilder result = new StringBuilder();
         string decodedChar = null;
@@ -175,11 +175,11 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
                     rowTmp[4] = rowWidths[4];
 
 
-                    ComputeThresholds(rowTmp, out patternStart, out patternEnd);
-                    decodedChar = decodePattern(rowTmp, patternStart, patternEnd);
+                    ComputeThresholds(rowTmp, out narrowWidth, out wideWidth);
+                    decodedChar = decodePattern(rowTmp, narrowWidth, wideWidth);
 
                     //validate Start character (it starts at rowWidths[0])
-                    if (decodedChar == "10100" && rowWidths[5] >= patternStart * 0.5 && rowWidths[5] <= patternEnd * 1.5)
+                    if (decodedChar == "10100" && rowWidths[5] >= narrowWidth * 0.5 && rowWidths[5] <= wideWidth * 1.5)
                     {
                         patternFound = true;
                         //clear the row actual row widths collected
@@ -187,8 +187,8 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
                         patternState-=6;
 
                         //now decode the actual pattern
-                        ComputeThresholds(rowWidths.ToArray(), out patternStart, out patternEnd);
-                        decodedChar = decodePattern(rowWidths.ToArray(), patternStart, patternEnd);
+                        ComputeThresholds(rowWidths.ToArray(), out narrowWidth, out wideWidth);
+                        decodedChar = decodePattern(rowWidths.ToArray(), narrowWidth, wideWidth);
                         //check if all characters are generated or we read some garbage...
                         if (decodedChar.Length > 0 && decodedChar.IndexOf('-') == -1 && characterEncodings.ContainsKey(decodedChar))
                         {
@@ -198,7 +198,7 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
                             {
                                 //validate we do have a tight gap (x) after the pattern                                
                                 el = row.Runs()[i];
-                                if (el.width < patternStart * 0.5 || el.width > patternEnd * 1.5)
+                                if (el.width < narrowWidth * 0.5 || el.width > wideWidth * 1.5)
                                 {
                                     break;
                                 }
@@ -233,8 +233,8 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
                         rowWidths.Add(el.width);
                     }
 
-                    ComputeThresholds(rowWidths.ToArray(), out patternStart, out patternEnd);
-                    decodedChar = decodePattern(rowWidths.ToArray(), patternStart, patternEnd);
+                    ComputeThresholds(rowWidths.ToArray(), out narrowWidth, out wideWidth);
+                    decodedChar = decodePattern(rowWidths.ToArray(), narrowWidth, wideWidth);
                     if (decodedChar.Length > 0 && decodedChar.IndexOf('-') == -1 && characterEncodings.ContainsKey(decodedChar))
                     {
                         result.Append(decodedChar);
@@ -243,7 +243,7 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
                         {
                             //validate we do have a tight gap (x) after the pattern                                
                             el = row.Runs()[i];
-                            if (el.width < patternStart * 0.5 || el.width > patternEnd * 1.5)
+                            if (el.width < narrowWidth * 0.5 || el.width > wideWidth * 1.5)
                             {
                                 break;
                             }
