@@ -7,8 +7,8 @@ internal sealed class Code128Decoder : BarcodeDecoder
 {
     //fields
     int[] CODE_TABLE_C;
-    int[] CODE_TABLE_B;
     int[] CODE_TABLE_A;
+    int[] CODE_TABLE_B;
 
     string[] CODE_SELECTORS;
     int[] CODE_SELECTORS_VALUES;
@@ -51,16 +51,16 @@ internal sealed class Code128Decoder : BarcodeDecoder
             CODE_SELECTORS_VALUES[v] = w[0] + w[2] + w[4];
         }
 
-        // Start 103 reads CODE_TABLE_B, so it holds code set A; start 104 reads CODE_TABLE_A, so
-        // it holds code set B; start 105 reads CODE_TABLE_C, code set C. Special values: 300 FNC1,
+        // Start 103 reads CODE_TABLE_A, code set A; start 104 reads CODE_TABLE_B, code set B;
+        // start 105 reads CODE_TABLE_C, code set C. Special values: 300 FNC1,
         // 301 FNC2, 302 FNC3, 303 FNC4, 304 Shift, 305/306/307 switch to code set A/B/C.
-        CODE_TABLE_A = new int[103];
         CODE_TABLE_B = new int[103];
+        CODE_TABLE_A = new int[103];
         CODE_TABLE_C = new int[103];
         for (int v = 0; v < 96; v++)
         {
-            CODE_TABLE_B[v] = v < 64 ? v + 32 : v - 64;
-            CODE_TABLE_A[v] = v + 32;
+            CODE_TABLE_A[v] = v < 64 ? v + 32 : v - 64;
+            CODE_TABLE_B[v] = v + 32;
         }
         for (int v = 0; v < 100; v++)
         {
@@ -68,8 +68,8 @@ internal sealed class Code128Decoder : BarcodeDecoder
         }
         int[] setA = { 302, 301, 304, 307, 306, 303, 300 };
         int[] setB = { 302, 301, 304, 307, 303, 305, 300 };
-        Array.Copy(setA, 0, CODE_TABLE_B, 96, 7);
-        Array.Copy(setB, 0, CODE_TABLE_A, 96, 7);
+        Array.Copy(setA, 0, CODE_TABLE_A, 96, 7);
+        Array.Copy(setB, 0, CODE_TABLE_B, 96, 7);
         CODE_TABLE_C[100] = 306;
         CODE_TABLE_C[101] = 305;
         CODE_TABLE_C[102] = 300;
@@ -170,10 +170,10 @@ internal sealed class Code128Decoder : BarcodeDecoder
 
         int cc = -1;
 
-        List<int> codeWidths = new List<int>();
+        List<int> codeWords = new List<int>();
 
         bool startFound = false;
-        bool checkFound = false;
+        bool stopFound = false;
 
         for (int i = offset; i < totalRowElements; i++)
         {
@@ -194,7 +194,7 @@ internal sealed class Code128Decoder : BarcodeDecoder
                 {
                     break;
                 }
-                codeWidths.Add(cc);
+                codeWords.Add(cc);
                 
                 //set the start characters found
                 if (startFound == false)
@@ -206,11 +206,11 @@ internal sealed class Code128Decoder : BarcodeDecoder
                 }
                 
                 //set the stop character found
-                if (checkFound == false)
+                if (stopFound == false)
                 {
                     if (cc == 106)
                     {
-                        checkFound = true;
+                        stopFound = true;
                     }
                 }
 
@@ -224,24 +224,24 @@ internal sealed class Code128Decoder : BarcodeDecoder
 
         }
 
-        int codeLen = codeWidths.Count;
+        int codeLen = codeWords.Count;
 
         // ComputeCc failures stop the loop before they are added, so the list never holds -1.
-        bool failed = codeWidths.IndexOf(-1) >= 0;
+        bool failed = codeWords.IndexOf(-1) >= 0;
         if (failed == false)
         {
             
             if (startFound)
             {
-                if (checkFound && codeLen > 3)
+                if (stopFound && codeLen > 3)
                 {
                     List<int> arrTemp = new List<int>();
                     startFound = false;
-                    checkFound = false;
+                    stopFound = false;
                     int validatedCodeWeight = 6;
                     for (int i = 0; i < codeLen; i++)
                     {
-                        cc = codeWidths[i];
+                        cc = codeWords[i];
                         if (startFound == false)
                         {
                             if (cc == 103 || cc == 104 || cc == 105)
@@ -254,7 +254,7 @@ internal sealed class Code128Decoder : BarcodeDecoder
                                     // away by the code word 102; otherwise the symbol is rejected.
                                     if (i + 1 < codeLen)
                                     {
-                                        if (codeWidths[i + 1] != 102)
+                                        if (codeWords[i + 1] != 102)
                                         {
                                             return null;
                                         }
@@ -363,54 +363,52 @@ internal sealed class Code128Decoder : BarcodeDecoder
 
     int ComputeLine(int sum, double sumw)
     {
-        double dSum = sum;
-        double fm = sumw;
 
         // A pair width is rounded to 2 to 7 modules; for a total of 22 pixels a pair of 6 pixels
         // gives 3 modules, and anything outside 1.5 to 7.5 modules gives -1.
-        if (dSum >= (1.5 * fm) / 11.0)
+        if (sum >= (1.5 * sumw) / 11.0)
         {
-            if (sum < (2.5 * fm) / 11.0)
+            if (sum < (2.5 * sumw) / 11.0)
             {
                 return 2;
             }
         }
 
-        if (sum >= (2.5 * fm) / 11.0) 
+        if (sum >= (2.5 * sumw) / 11.0) 
         {
-            if (sum < (3.5 * fm) / 11.0) 
+            if (sum < (3.5 * sumw) / 11.0) 
             {
                 return 3;
             }
         }
 
-        if (sum >= (3.5 * fm) / 11.0) 
+        if (sum >= (3.5 * sumw) / 11.0) 
         {
-            if (sum < (4.5 * fm) / 11.0) 
+            if (sum < (4.5 * sumw) / 11.0) 
             {
                 return 4;
             }
         }
 
-        if (sum >= (4.5 * fm) / 11.0) 
+        if (sum >= (4.5 * sumw) / 11.0) 
         {
-            if (sum < (5.5 * fm) / 11.0) 
+            if (sum < (5.5 * sumw) / 11.0) 
             {
                 return 5;
             }
         }
 
-        if (sum >= (5.5 * fm) / 11.0) 
+        if (sum >= (5.5 * sumw) / 11.0) 
         {
-            if (sum < (6.5 * fm) / 11.0) 
+            if (sum < (6.5 * sumw) / 11.0) 
             {
                 return 6;
             }
         }
 
-        if (sum >= (6.5 * fm) / 11.0) 
+        if (sum >= (6.5 * sumw) / 11.0) 
         {
-            if (sum < (7.5 * fm) / 11.0) 
+            if (sum < (7.5 * sumw) / 11.0) 
             {
                 return 7;
             }
@@ -466,15 +464,15 @@ internal sealed class Code128Decoder : BarcodeDecoder
             }
             else if (cc <= 102)
             {
-                // Code word 103 selects table B, 104 selects table A, and any other start selects
+                // Code word 103 selects table A, 104 selects table B, and any other start selects
                 // table C.
                 if (ccOriginal == 103)
                 {
-                    cc = CODE_TABLE_B[cc];
+                    cc = CODE_TABLE_A[cc];
                 }
                 else if (ccOriginal == 104)
                 {
-                    cc = CODE_TABLE_A[cc];
+                    cc = CODE_TABLE_B[cc];
                 }
                 else
                 {
@@ -519,7 +517,7 @@ internal sealed class Code128Decoder : BarcodeDecoder
                         if((current + 1) < len)
                         {
                             current++;
-                            cc = CODE_TABLE_A[p[current]];                                
+                            cc = CODE_TABLE_B[p[current]];                                
                         
                             // A shifted value is accepted only when it lies in the range of the
                             // other table; otherwise current is stepped back and the value is read
@@ -552,7 +550,7 @@ internal sealed class Code128Decoder : BarcodeDecoder
                         if ((current + 1) < len)
                         {
                             current++;
-                            cc = CODE_TABLE_B[p[current]];
+                            cc = CODE_TABLE_A[p[current]];
 
                             if (cc >= 0 && cc <= 95)
                             {
@@ -576,7 +574,7 @@ internal sealed class Code128Decoder : BarcodeDecoder
                         }
                     }
                 }
-                else if (cc == 303 || cc == 303)
+                else if (cc == 303)
                 {
                     if ((current + 1) < len)
                     {
