@@ -101,7 +101,7 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
                     if (this.enableModuli10)
                     {
                         //test for check character (Modulo 10)
-                        if (ComputeMod16Char(r.Substring(0, r.Length - 1)) == r.Substring(r.Length - 1, 1))
+                        if (ComputeMod10Char(r.Substring(0, r.Length - 1)) == r.Substring(r.Length - 1, 1))
                         {
                             if (this.transmitMod10Digit == false)
                             {
@@ -424,7 +424,7 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
     }
 
 
-    string ComputeMod16Char(string p)
+    string ComputeMod10Char(string p)
     {
         if (p != null && p.Length > 0)
         {

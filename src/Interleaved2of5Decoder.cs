@@ -213,7 +213,7 @@ internal sealed class Interleaved2of5Decoder : BarcodeDecoderBase {
 
                     // A group that does not decode as a pair is tested as the stop pattern, which
                     // ends the symbol either way.
-                    stopFound = IsStartPattern(widths.ToArray());
+                    stopFound = IsStopPattern(widths.ToArray());
                     break;
 
                 }
@@ -229,7 +229,7 @@ internal sealed class Interleaved2of5Decoder : BarcodeDecoderBase {
         // When the row ends before a failed pair, the leftover runs are tested as the stop
         // pattern.
         if (startFound && !stopFound) {
-            stopFound = IsStartPattern(widths.ToArray());
+            stopFound = IsStopPattern(widths.ToArray());
         }
 
         if (!startFound || !stopFound) {
@@ -281,7 +281,7 @@ internal sealed class Interleaved2of5Decoder : BarcodeDecoderBase {
     /// Only the first three runs are matched. With exactly 10 runs, the fourth must be wider than
     /// the wide width, so a full-size pair is not taken for the stop pattern.
     /// </summary>
-    protected bool IsStartPattern(int[] widths) {
+    protected bool IsStopPattern(int[] widths) {
 
         int length = widths.Length;
         if (length >= 3 && length < 10) {
