@@ -12,18 +12,18 @@ using Neodynamic.SDK.BarcodeReader;
     private bool _enableMod43Checksum = false;
     private bool _transmitMod43Checksum = false;
     private int _minTokenLenThreshold = 0;
-    private bool _isCode39F;
+    private bool _isTriOptic;
     
 
-    public Code39Decoder(bool isCode39F)
+    public Code39Decoder(bool isTriOptic)
     {
-      this._isCode39F = isCode39F;
+      this._isTriOptic = isTriOptic;
       this.CONSTRUCT_CODE39_DECODER_PATTERNS(ref this._CODE39_CODES_PATTERNS);
       this._FullAsciiSymbols = BuildFullAsciiSymbols("$", "%", "/", "+");
     }
 		
 		/// <summary>
-		/// Finds Code 39 (or the TriOptic variant when constructed with isCode39F) along the scan
+		/// Finds Code 39 (or the TriOptic variant when constructed with isTriOptic) along the scan
 		/// line, applying minimum-length, mod 43 and full ASCII hints; returns all matches.
 		/// </summary>
 		internal override string[] Decode(ScanLine scanLine, byte[] options, BarcodeReaderHints hints, out Symbology symbology) {
@@ -31,7 +31,7 @@ using Neodynamic.SDK.BarcodeReader;
 			symbology = Symbology.Code39;
 			
 
-            if(this._isCode39F)
+            if(this._isTriOptic)
                 symbology = Symbology.Code39TriOptic;
 
 			//min symbol length threshold
@@ -234,7 +234,7 @@ using Neodynamic.SDK.BarcodeReader;
 
                 string stopPattern = null;
 
-                stopPattern = (this._isCode39F) ? StringTable.Get(1490753642) : StringTable.Get(1490753682);
+                stopPattern = (this._isTriOptic) ? StringTable.Get(1490753642) : StringTable.Get(1490753682);
 
                 int posStart = wipResult.IndexOf(stopPattern);
 

@@ -17,7 +17,7 @@ using Neodynamic.SDK.BarcodeReader;
         private Dictionary<string, char> _PARITY_038_PATTERNS = new Dictionary<string, char>();
         private Dictionary<string, char> _PARITY_1256_PATTERNS = new Dictionary<string, char>();
         
-        private bool _uartToUpcA = false;
+        private bool _convertToUpcA = false;
         private bool _transmitChecksum = true;
         private bool _transmitLeadZeroOnUpcE = true;
         private bool _stopOnFirstDecode;
@@ -80,7 +80,7 @@ using Neodynamic.SDK.BarcodeReader;
 			symbology = Symbology.UpcE;
 
 			this._transmitChecksum = hints.EanUpcTransmitChecksum;
-			this._uartToUpcA = hints.EanUpcConvertUpcEtoUpcA;
+			this._convertToUpcA = hints.EanUpcConvertUpcEtoUpcA;
 			this._transmitLeadZeroOnUpcE = hints.EanUpcTransmitLeadZeroOnUpcE;
             
             List<string> results = new List<string>();
@@ -92,7 +92,6 @@ using Neodynamic.SDK.BarcodeReader;
             int leftStart = 0;
 			string parityPattern;
             char prefix = '0';
-            bool hasData = false;
             byte searchMode = 1;
             int searchModesLength = options.Length;
 
@@ -147,14 +146,14 @@ using Neodynamic.SDK.BarcodeReader;
                         else
                             checksum = _PARITY_038_PATTERNS[parityPattern];
 
-                        string expandedResult = kExpandUPCE(result, prefix);
+                        string expandedResult = _expandUpcE(result, prefix);
 
 						// The check digit implied by parity must equal the one computed over the
 						// UPC-A expansion; e.g. digits 123456 with number system 0 expand to
 						// 012345000065, check digit 5.
 						if(expandedResult != null && expandedResult[11] == checksum)
 						{
-							if(this._uartToUpcA)
+							if(this._convertToUpcA)
 							{
 								if(this._transmitChecksum)
 									result = expandedResult;
@@ -170,18 +169,13 @@ using Neodynamic.SDK.BarcodeReader;
 									result += checksum;
 							}
 
-							hasData = true;
-
 							// When stopOnFirstDecode is set the first match ends the scan;
 							// otherwise it resumes right after the matched end guard.
-							if(hasData)
-							{
-								results.Add(result);
-								if(this._stopOnFirstDecode)
-									break;
-								start = leftStart;
-								continue;
-							}
+							results.Add(result);
+							if(this._stopOnFirstDecode)
+								break;
+							start = leftStart;
+							continue;
 						}
                         
                     }
@@ -244,7 +238,7 @@ using Neodynamic.SDK.BarcodeReader;
             for (int i = 1; i <= 6; i++)
             {
                 //leftPart
-				charBlockCurEncoded = _getStartLeftCharByCurMode(ref scanLine, nextStart);
+				charBlockCurEncoded = _readDigitPattern(ref scanLine, nextStart);
 				nextStart += 4;
 
 				if (_L_CODES_PATTERNS.ContainsKey(charBlockCurEncoded))
@@ -428,7 +422,7 @@ using Neodynamic.SDK.BarcodeReader;
 
         }
 		
-		private string _getStartLeftCharByCurMode(ref ScanLine scanLine, int start)
+		private string _readDigitPattern(ref ScanLine scanLine, int start)
         {
 			int[] counterRunes = new int[4];
 
@@ -479,7 +473,7 @@ using Neodynamic.SDK.BarcodeReader;
         /// check digit, using the last UPC-E digit to choose the layout; returns null unless the
         /// input has exactly six characters.
         /// </summary>
-        private string kExpandUPCE(string upce, char numberSystem)
+        private string _expandUpcE(string upce, char numberSystem)
         {
             string code = null;
 
