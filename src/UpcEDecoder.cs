@@ -14,8 +14,8 @@ using Neodynamic.SDK.BarcodeReader;
         /// Keyed by the six-letter L/G parity string of the data digits; the value is the check
         /// digit, and the table the key is found in decides the number system prefix.
         /// </summary>
-        private Dictionary<string, char> _PARITY_038_PATTERNS = new Dictionary<string, char>();
-        private Dictionary<string, char> _PARITY_1256_PATTERNS = new Dictionary<string, char>();
+        private Dictionary<string, char> _NUMBER_SYSTEM_1_PARITIES = new Dictionary<string, char>();
+        private Dictionary<string, char> _NUMBER_SYSTEM_0_PARITIES = new Dictionary<string, char>();
         
         private bool _convertToUpcA = false;
         private bool _transmitChecksum = true;
@@ -48,27 +48,27 @@ using Neodynamic.SDK.BarcodeReader;
             _G_CODES_PATTERNS.Add(StringTable.Get(1490747504), '8');
             _G_CODES_PATTERNS.Add(StringTable.Get(1490747515), '9');
 
-            _PARITY_1256_PATTERNS.Add(StringTable.Get(1490751435), '0');
-            _PARITY_1256_PATTERNS.Add(StringTable.Get(1490750520), '1');
-            _PARITY_1256_PATTERNS.Add(StringTable.Get(1490750501), '2');
-            _PARITY_1256_PATTERNS.Add(StringTable.Get(1490750482), '3');
-            _PARITY_1256_PATTERNS.Add(StringTable.Get(1490750495), '4');
-            _PARITY_1256_PATTERNS.Add(StringTable.Get(1490750476), '5');
-            _PARITY_1256_PATTERNS.Add(StringTable.Get(1490750585), '6');
-            _PARITY_1256_PATTERNS.Add(StringTable.Get(1490750566), '7');
-            _PARITY_1256_PATTERNS.Add(StringTable.Get(1490750547), '8');
-            _PARITY_1256_PATTERNS.Add(StringTable.Get(1490750528), '9');
+            _NUMBER_SYSTEM_0_PARITIES.Add(StringTable.Get(1490751435), '0');
+            _NUMBER_SYSTEM_0_PARITIES.Add(StringTable.Get(1490750520), '1');
+            _NUMBER_SYSTEM_0_PARITIES.Add(StringTable.Get(1490750501), '2');
+            _NUMBER_SYSTEM_0_PARITIES.Add(StringTable.Get(1490750482), '3');
+            _NUMBER_SYSTEM_0_PARITIES.Add(StringTable.Get(1490750495), '4');
+            _NUMBER_SYSTEM_0_PARITIES.Add(StringTable.Get(1490750476), '5');
+            _NUMBER_SYSTEM_0_PARITIES.Add(StringTable.Get(1490750585), '6');
+            _NUMBER_SYSTEM_0_PARITIES.Add(StringTable.Get(1490750566), '7');
+            _NUMBER_SYSTEM_0_PARITIES.Add(StringTable.Get(1490750547), '8');
+            _NUMBER_SYSTEM_0_PARITIES.Add(StringTable.Get(1490750528), '9');
 
-            _PARITY_038_PATTERNS.Add(StringTable.Get(1490750541), '0');
-            _PARITY_038_PATTERNS.Add(StringTable.Get(1490747475), '1');
-            _PARITY_038_PATTERNS.Add(StringTable.Get(1490747456), '2');
-            _PARITY_038_PATTERNS.Add(StringTable.Get(1490747469), '3');
-            _PARITY_038_PATTERNS.Add(StringTable.Get(1490747578), '4');
-            _PARITY_038_PATTERNS.Add(StringTable.Get(1490747559), '5');
-            _PARITY_038_PATTERNS.Add(StringTable.Get(1490747540), '6');
-            _PARITY_038_PATTERNS.Add(StringTable.Get(1490747521), '7');
-            _PARITY_038_PATTERNS.Add(StringTable.Get(1490747534), '8');
-            _PARITY_038_PATTERNS.Add(StringTable.Get(1490747643), '9');
+            _NUMBER_SYSTEM_1_PARITIES.Add(StringTable.Get(1490750541), '0');
+            _NUMBER_SYSTEM_1_PARITIES.Add(StringTable.Get(1490747475), '1');
+            _NUMBER_SYSTEM_1_PARITIES.Add(StringTable.Get(1490747456), '2');
+            _NUMBER_SYSTEM_1_PARITIES.Add(StringTable.Get(1490747469), '3');
+            _NUMBER_SYSTEM_1_PARITIES.Add(StringTable.Get(1490747578), '4');
+            _NUMBER_SYSTEM_1_PARITIES.Add(StringTable.Get(1490747559), '5');
+            _NUMBER_SYSTEM_1_PARITIES.Add(StringTable.Get(1490747540), '6');
+            _NUMBER_SYSTEM_1_PARITIES.Add(StringTable.Get(1490747521), '7');
+            _NUMBER_SYSTEM_1_PARITIES.Add(StringTable.Get(1490747534), '8');
+            _NUMBER_SYSTEM_1_PARITIES.Add(StringTable.Get(1490747643), '9');
         }
 		
 		/// <summary>
@@ -130,9 +130,9 @@ using Neodynamic.SDK.BarcodeReader;
                 {
                     // The parity string must occur in one of the two tables; otherwise the prefix
                     // becomes '-' and the candidate is dropped.
-                    if(_PARITY_1256_PATTERNS.ContainsKey(parityPattern))
+                    if(_NUMBER_SYSTEM_0_PARITIES.ContainsKey(parityPattern))
                         prefix = '0';
-                    else if(_PARITY_038_PATTERNS.ContainsKey(parityPattern))
+                    else if(_NUMBER_SYSTEM_1_PARITIES.ContainsKey(parityPattern))
                         prefix = '1';
                     else
                         prefix = '-';
@@ -142,9 +142,9 @@ using Neodynamic.SDK.BarcodeReader;
 						char checksum;
 
                         if(prefix == '0')
-                            checksum = _PARITY_1256_PATTERNS[parityPattern];
+                            checksum = _NUMBER_SYSTEM_0_PARITIES[parityPattern];
                         else
-                            checksum = _PARITY_038_PATTERNS[parityPattern];
+                            checksum = _NUMBER_SYSTEM_1_PARITIES[parityPattern];
 
                         string expandedResult = _expandUpcE(result, prefix);
 
