@@ -351,8 +351,8 @@ internal sealed class Code128Decoder : BarcodeDecoder
 
             int codeScale = CODE_SELECTORS_VALUES[cc];
             //so this is yet another test to see if we detected a valid character (ideal width)
-            if (p0 + p2 + p4 > (((double)codeScale - 1.75) * (double)sumall) / 11.0 && 
-                p0 + p2 + p4 < (((double)codeScale + 1.75) * (double)sumall) / 11.0)
+            if (p0 + p2 + p4 > ((codeScale - 1.75) * sumall) / 11.0 && 
+                p0 + p2 + p4 < ((codeScale + 1.75) * sumall) / 11.0)
             {
                 return cc;
             }

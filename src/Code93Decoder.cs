@@ -338,7 +338,7 @@ using Neodynamic.SDK.BarcodeReader;
 
             for (i = 0; i < rLength; i++)
             {
-                moduleLength += (byte)s[i] - (byte)48;
+                moduleLength += (byte)s[i] - 48;
 
                 continue;         
             }
@@ -717,12 +717,12 @@ using Neodynamic.SDK.BarcodeReader;
                     {
                         // A three-character entry is a two-character shift plus a symbol; they are
                         // added in reverse because the loop walks from the right.
-                        counterArr.Add(this._CODE93_CODES_CHECKSUMS[((char)data[2]).ToString()]);
+                        counterArr.Add(this._CODE93_CODES_CHECKSUMS[data[2].ToString()]);
                         counterArr.Add(this._CODE93_CODES_CHECKSUMS[data.Substring(0, 2)]);
                     }
                     else
                     {
-                        counterArr.Add(this._CODE93_CODES_CHECKSUMS[((char)data[0]).ToString()]);
+                        counterArr.Add(this._CODE93_CODES_CHECKSUMS[data[0].ToString()]);
                     }
 
                 }

@@ -149,7 +149,7 @@ sealed class Ean8Reader : BarcodeDecoder {
         if (total == 3 && count == 3 || (total == 5 && count == 5 || total == 7 && count == 4)) {
             moduleWidth = new System.Decimal(1);
         } else if (isGuard) {
-            moduleWidth = (System.Decimal)total / (System.Decimal)count;
+            moduleWidth = (System.Decimal)total / count;
         } else {
             moduleWidth = (System.Decimal)total / new System.Decimal(7);
         }

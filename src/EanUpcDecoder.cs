@@ -250,7 +250,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
     if (total == 3 && length == 3 || total == 5 && length == 5 || total == 7 && length == 4)
       moduleWidth = new Decimal(1);
     else if (isGuard)
-      moduleWidth = (Decimal) total / (Decimal) length;
+      moduleWidth = (Decimal) total / length;
     else
       moduleWidth = (Decimal) total / new Decimal(7);
     StringBuilder modules = new StringBuilder();
@@ -533,7 +533,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
     if (total == 3 && length == 3 || total == 2 && length == 2 || total == 7 && length == 4)
       moduleWidth = new Decimal(1);
     else if (isGuard)
-      moduleWidth = (Decimal) total / (Decimal) length;
+      moduleWidth = (Decimal) total / length;
     else
       moduleWidth = (Decimal) total / new Decimal(7);
     StringBuilder modules = new StringBuilder();

@@ -376,8 +376,8 @@ internal sealed class Industrial2of5Decoder : BarcodeDecoderBase
         }
 
 
-        narrowWidth = (Int32)NumberUtil.RoundToDecimals((decimal)narrowSum / (decimal)narrowTotal, 0);
-        wideWidth = (Int32)NumberUtil.RoundToDecimals((decimal)wideSum / (decimal)wideTotal, 0);
+        narrowWidth = (Int32)NumberUtil.RoundToDecimals((decimal)narrowSum / narrowTotal, 0);
+        wideWidth = (Int32)NumberUtil.RoundToDecimals((decimal)wideSum / wideTotal, 0);
 
     }
 

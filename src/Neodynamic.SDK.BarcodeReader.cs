@@ -44,7 +44,7 @@ internal sealed class NumberUtil
 {
     internal static decimal RoundToDecimals(decimal value, int decimals)
     {
-        decimal factor = System.Convert.ToDecimal(System.Math.Pow(10d, (double)decimals));
+        decimal factor = System.Convert.ToDecimal(System.Math.Pow(10d, decimals));
         int sign = System.Math.Sign(value);
         // Adds 0.5 times the sign before truncating, so halves round away from zero, e.g. 2.345 at
         // 2 places gives 234.5 + 0.5 = 235, then 2.35.

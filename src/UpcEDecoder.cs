@@ -347,7 +347,7 @@ using Neodynamic.SDK.BarcodeReader;
 
 			for (int i = 0; i < countCounterRunes; i++)
 			{
-				modulesLength += (byte)s[i] - (byte)48;
+				modulesLength += (byte)s[i] - 48;
 			}
 
 			if (is3or6Modules)
@@ -448,11 +448,11 @@ using Neodynamic.SDK.BarcodeReader;
             {
                 if (bDoubleDigix)
                 {
-                    iDoubleSum += (byte)s[i] - (byte)48;
+                    iDoubleSum += (byte)s[i] - 48;
                 }
                 else
                 {
-                    iCheckSum += (byte)s[i] - (byte)48;
+                    iCheckSum += (byte)s[i] - 48;
                 }
 
                 bDoubleDigix = !bDoubleDigix;
@@ -465,7 +465,7 @@ using Neodynamic.SDK.BarcodeReader;
                 j = 10 - j;
             }
 
-            return (char)((byte)48 + j);
+            return (char)(48 + j);
         }
 
         /// <summary>

@@ -399,7 +399,7 @@ namespace Neodynamic.SDK.BarcodeReader
                                         scanRect.Y >= 0 && (scanRect.Y + scanRect.Height) <= imgHeight)
                                         {
                                                 //binaryBitmap
-                                                byte[] scanlineBytes = BitmapHelper.GetScanlineBytes(image, scanRect, (short)bitmapOrientation, this.Hints.InvertSourceImage);
+                                                byte[] scanlineBytes = BitmapHelper.GetScanlineBytes(image, scanRect, bitmapOrientation, this.Hints.InvertSourceImage);
                                                 byte[] binaryBitmapBuffer = BitmapHelper.ConvertToBinary(scanlineBytes);
 
                                                 if (binaryBitmapBuffer != null)
