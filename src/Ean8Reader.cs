@@ -174,7 +174,7 @@ sealed class Ean8Reader : BarcodeDecoder {
             if (widths.Length == 5 && total <= 10) {
                 return StringTable.Get(1490747602);
             }
-        } else if (widths.Length == 4 && total != 7 && total == 8) {
+        } else if (widths.Length == 4 && total == 8) {
             System.Int32 indexOfTwo = TextSearch.IndexOfChar(modules, '2');
             System.Int32 indexOfThree = TextSearch.IndexOfChar(modules, '3');
             System.Int32 indexOfFour = TextSearch.IndexOfChar(modules, '4');

@@ -275,7 +275,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
       if (widths.Length == 5 && moduleSum <= 10)
         return StringTable.Get(1490747602);
     }
-    else if (widths.Length == 4 && moduleSum != 7 && moduleSum == 8)
+    else if (widths.Length == 4 && moduleSum == 8)
     {
       int twoIndex = TextSearch.IndexOfChar(modules, '2');
       int threeIndex = TextSearch.IndexOfChar(modules, '3');
@@ -559,7 +559,7 @@ internal sealed class EanUpcDecoder : BarcodeDecoder
       else if (widths.Length == 2 && modules.ToString() != StringTable.Get(1490747592) && (modules[0] == '0' && modules[1] == '1' || modules[0] == '1' && modules[1] == '0'))
         return StringTable.Get(1490747592);
     }
-    else if (widths.Length == 4 && moduleSum != 7 && moduleSum == 8)
+    else if (widths.Length == 4 && moduleSum == 8)
     {
       int twoIndex = TextSearch.IndexOfChar(modules, '2');
       int threeIndex = TextSearch.IndexOfChar(modules, '3');

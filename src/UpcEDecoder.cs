@@ -367,7 +367,7 @@ using Neodynamic.SDK.BarcodeReader;
 				// A 4-run block that rounds to 8 modules instead of 7 is corrected by shrinking by
 				// one the element that was further from its rounded value, to restore the 7-module
 				// total.
-				if (counterRunes.Length == 4 && modulesLength != 7 && modulesLength == 8)
+				if (counterRunes.Length == 4 && modulesLength == 8)
 				{
 					int positionOf2 = TextSearch.IndexOfChar(s, '2');
 					int positionOf3 = TextSearch.IndexOfChar(s, '3');
