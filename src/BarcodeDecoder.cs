@@ -16,8 +16,8 @@ internal abstract class BarcodeDecoder
     //   scanLine:
     //     The scan line settings used while decoding.
     //
-    //   imageBytes:
-    //     The bytes of the image.
+    //   directions:
+    //     The reading directions to try: 1 forward, 2 reversed.
     //
     //   hints:
     //     Hints for the decoding process.
@@ -27,5 +27,5 @@ internal abstract class BarcodeDecoder
     //
     // Returns:
     //     The texts of the decoded barcodes.
-    internal abstract string[] Decode(ScanLine scanLine, byte[] imageBytes, BarcodeReaderHints hints, out Symbology symbology);
+    internal abstract string[] Decode(ScanLine scanLine, byte[] directions, BarcodeReaderHints hints, out Symbology symbology);
 }

@@ -4,10 +4,10 @@ namespace Neodynamic.SDK.BarcodeReader
 {
 
     /// <summary>
-    /// The object that is passed in BarcodeFound event of the BarcodeScanner class.
+    /// The object that is passed in BarcodeFound event of the BarcodeReader class.
     /// </summary>
     /// <remarks>
-    /// <para>See BarcodeScanner class.</para>
+    /// <para>See BarcodeReader class.</para>
     /// </remarks>
     public class BarcodeFoundEventArgs : EventArgs {
 
