@@ -274,7 +274,7 @@ internal sealed class CodabarDecoder : BarcodeDecoderBase
                     int len = s.Length;
                     for (int i = step; i < len; i+=step)
                     {
-                        if (i + 7 > len)
+                        if (i + step > len)
                         {
                             //the remaining is just an character gap
                             break;

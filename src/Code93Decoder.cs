@@ -203,7 +203,7 @@ using Neodynamic.SDK.BarcodeReader;
                 {
                     StringBuilder sb = new StringBuilder();
 
-                    int incr = 6;
+                    int incr = charLength;
                     dataLength = wipResult.Length;
 
                     for (int i = posStart + incr; i < dataLength; i += incr)
@@ -223,7 +223,7 @@ using Neodynamic.SDK.BarcodeReader;
                             {
                                 // Resume point: six runs per decoded character plus one, past the
                                 // data read so far.
-                                startResult = start + (sb.Length * 6) + 1;
+                                startResult = start + (sb.Length * charLength) + 1;
                                 return sb.ToString();
                             }
                             else
