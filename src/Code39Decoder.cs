@@ -158,43 +158,43 @@ using Neodynamic.SDK.BarcodeReader;
             startResult = start;
 
             int dataLength = scanLine.Runs().Count;
-            BarRun counterRune;
+            BarRun run;
             int narrowWidth = 0;
             const int charLength = 9;
             int wideWidth = 0;
-            List<int> counterRunes = new List<int>();
+            List<int> runWidths = new List<int>();
             string charBlockPattern = null;
 
             StringBuilder wipBuffer = new StringBuilder();
 
             for (int nextStart = start; nextStart < dataLength; nextStart++)
             {
-                counterRune = scanLine.Runs()[nextStart];
+                run = scanLine.Runs()[nextStart];
 
                 // A character is nine runs; at the final run only eight have been collected, so
                 // the last run completes the character.
-                if (counterRunes.Count == charLength || (counterRunes.Count == (charLength - 1) && nextStart == dataLength - 1))
+                if (runWidths.Count == charLength || (runWidths.Count == (charLength - 1) && nextStart == dataLength - 1))
                 {
-                    if (counterRunes.Count == (charLength - 1) && nextStart == dataLength - 1)
+                    if (runWidths.Count == (charLength - 1) && nextStart == dataLength - 1)
                     {
-                        counterRunes.Add(counterRune.width);
+                        runWidths.Add(run.width);
                     }
 
                     //calc the character block height
-                    this._CalcNarrowAndWideWidths(counterRunes.ToArray(), out narrowWidth, out wideWidth);
+                    this._CalcNarrowAndWideWidths(runWidths.ToArray(), out narrowWidth, out wideWidth);
 
-                    charBlockPattern = this._DemodulizeCharBlock(counterRunes.ToArray(), narrowWidth, wideWidth);
+                    charBlockPattern = this._DemodulizeCharBlock(runWidths.ToArray(), narrowWidth, wideWidth);
                     
                     if (charBlockPattern.Length > 0 && charBlockPattern.IndexOf('-') == -1)
                     {
                         wipBuffer.Append(charBlockPattern);
 
-                        if (counterRunes.Count == charLength)
+                        if (runWidths.Count == charLength)
                         {
 							// The run after a character is the inter-character gap; it must be at
 							// least half the narrow width and under ten of them, otherwise the
 							// symbol ends here.
-							if (counterRune.width >= (narrowWidth * 0.5) && counterRune.width < (10 * narrowWidth))
+							if (run.width >= (narrowWidth * 0.5) && run.width < (10 * narrowWidth))
 							{
 								wipBuffer.Append("n");
 							}
@@ -205,7 +205,7 @@ using Neodynamic.SDK.BarcodeReader;
 
 						}
 
-                        counterRunes.Clear();
+                        runWidths.Clear();
 
 						charBlockPattern = null;
                     }
@@ -218,7 +218,7 @@ using Neodynamic.SDK.BarcodeReader;
 
                 }else{
                     
-                    counterRunes.Add(counterRune.width);
+                    runWidths.Add(run.width);
 
                     
                 }

@@ -146,11 +146,11 @@ using Neodynamic.SDK.BarcodeReader;
             startResult = start;
 
             int dataLength = scanLine.Runs().Count;
-            BarRun counterRune;
+            BarRun run;
 
             const int charLength = 6;
 
-            List<int> counterRunes = new List<int>();
+            List<int> runWidths = new List<int>();
 
             StringBuilder wipBuffer = new StringBuilder();
             
@@ -158,17 +158,17 @@ using Neodynamic.SDK.BarcodeReader;
 
             for (int nextStart = start; nextStart < dataLength; nextStart++)
             {
-                counterRune = scanLine.Runs()[nextStart];
+                run = scanLine.Runs()[nextStart];
 
-                if (counterRunes.Count == charLength || (counterRunes.Count == (charLength - 1) && nextStart == dataLength - 1))
+                if (runWidths.Count == charLength || (runWidths.Count == (charLength - 1) && nextStart == dataLength - 1))
                 {
-                    if (counterRunes.Count == (charLength - 1) && nextStart == dataLength - 1)
+                    if (runWidths.Count == (charLength - 1) && nextStart == dataLength - 1)
                     {
-                        counterRunes.Add(counterRune.width);
+                        runWidths.Add(run.width);
                     }
 
 
-                    charBlockPattern = this._DemodulizeCharBlock(counterRunes.ToArray());
+                    charBlockPattern = this._DemodulizeCharBlock(runWidths.ToArray());
 
                     if (charBlockPattern.Length > 0 && charBlockPattern.IndexOf('-') == -1)
                     {
@@ -178,11 +178,11 @@ using Neodynamic.SDK.BarcodeReader;
                         break;
                     }
 
-                    counterRunes.Clear();
+                    runWidths.Clear();
 
                 }
 
-                counterRunes.Add(counterRune.width);
+                runWidths.Add(run.width);
 
 
             }
@@ -261,20 +261,20 @@ using Neodynamic.SDK.BarcodeReader;
         /// elements no wider than the average, so wide elements do not inflate it; e.g. widths
         /// 2,2,2,6,2,4 average 3, unit 2, giving 1,1,1,3,1,2.
         /// </summary>
-        private string _DemodulizeCharBlock(int[] counterRunes)
+        private string _DemodulizeCharBlock(int[] runWidths)
         {
 
            	int moduleLength = 0;
             decimal unit = 0;
 
-            int rLength = counterRunes.Length;
+            int rLength = runWidths.Length;
 
             int i;
 
             //calc the unit
             for (i = 0; i < rLength; i++)
             {
-                moduleLength += counterRunes[i];
+                moduleLength += runWidths[i];
 
                 continue;
 
@@ -297,7 +297,7 @@ using Neodynamic.SDK.BarcodeReader;
 
             for (i = 0; i < rLength; i++)
             {  
-				elementWidth = counterRunes[i];
+				elementWidth = runWidths[i];
                 
                 if (elementWidth <= averageCharWidth)
                 {
@@ -314,7 +314,7 @@ using Neodynamic.SDK.BarcodeReader;
 
             for (i = 0; i < rLength; i++)
             {
-                nn = (int)NumberUtil.RoundToDecimals((decimal)counterRunes[i] / unit, 0);
+                nn = (int)NumberUtil.RoundToDecimals((decimal)runWidths[i] / unit, 0);
 
                 // A run rounding outside 1-9 modules is marked '-', which makes the caller stop
                 // decoding.
@@ -346,7 +346,7 @@ using Neodynamic.SDK.BarcodeReader;
             // When the total is not nine, one element is adjusted toward the widths a valid
             // character allows: with five 1s the other element must be 4, with four 1s the other
             // two must be 2 and 3, with three 1s the rest must be 2s.
-            if (moduleLength != 9 && s.Length == counterRunes.Length && TextSearch.IndexOfChar(s, '-') == -1)
+            if (moduleLength != 9 && s.Length == runWidths.Length && TextSearch.IndexOfChar(s, '-') == -1)
             {
                 // Tolerance in modules allowed when snapping a width to its expected value.
                 int unit2 = (int)NumberUtil.RoundToDecimals(unit / 3, 0);
@@ -372,7 +372,7 @@ using Neodynamic.SDK.BarcodeReader;
                     for (i = 0; i < rLength; i++)
                         if (s[i] != '1')
                         {
-                            rVal = (int)NumberUtil.RoundToDecimals((decimal)counterRunes[i] / unit, 0);
+                            rVal = (int)NumberUtil.RoundToDecimals((decimal)runWidths[i] / unit, 0);
 
                             if (rVal <= 4 + unit2 && rVal >= 4 - unit2)
                             {
@@ -410,7 +410,7 @@ using Neodynamic.SDK.BarcodeReader;
                             {
                                 if (s[i] != '1' && s[i] != '2')
                                 {
-                                    rVal = (int)NumberUtil.RoundToDecimals((decimal)counterRunes[i] / unit, 0);
+                                    rVal = (int)NumberUtil.RoundToDecimals((decimal)runWidths[i] / unit, 0);
 
                                     if (rVal <= 3 + unit2 && rVal >= 3 - unit2)
                                     {
@@ -425,8 +425,8 @@ using Neodynamic.SDK.BarcodeReader;
                         else
                         {
 
-                            rVal = counterRunes[pos];
-                            rVal2 = counterRunes[TextSearch.IndexOfChar(s, '2', pos + 1)];
+                            rVal = runWidths[pos];
+                            rVal2 = runWidths[TextSearch.IndexOfChar(s, '2', pos + 1)];
 
 
                             // Of two 2s, the wider one is the candidate to become the 3.
@@ -470,7 +470,7 @@ using Neodynamic.SDK.BarcodeReader;
                                 {
                                     if (s[i] != '1' && s[i] != '3')
                                     {
-                                        rVal = (int)NumberUtil.RoundToDecimals((decimal)counterRunes[i] / unit, 0);
+                                        rVal = (int)NumberUtil.RoundToDecimals((decimal)runWidths[i] / unit, 0);
 
                                         if (rVal <= 2 + unit2 && rVal >= 2 - unit2)
                                         {
@@ -488,8 +488,8 @@ using Neodynamic.SDK.BarcodeReader;
                             }
                             else
                             {
-                                rVal = counterRunes[pos];
-                                rVal2 = counterRunes[TextSearch.IndexOfChar(s, '3', pos + 1)];
+                                rVal = runWidths[pos];
+                                rVal2 = runWidths[TextSearch.IndexOfChar(s, '3', pos + 1)];
 
                                 // Of two 3s, the narrower one is the candidate to become the 2.
                                 if (rVal <= rVal2)
@@ -522,7 +522,7 @@ using Neodynamic.SDK.BarcodeReader;
                     for (i = 0; i < rLength; i++)
                         if (s[i] != '1' && s[i] != '2')
                         {
-                            rVal = (int)NumberUtil.RoundToDecimals((decimal)counterRunes[i] / unit, 0);
+                            rVal = (int)NumberUtil.RoundToDecimals((decimal)runWidths[i] / unit, 0);
 
                             if (rVal <= 2 + unit2 && rVal >= 2 - unit2)
                             {
@@ -532,7 +532,7 @@ using Neodynamic.SDK.BarcodeReader;
                         }
                 }
 
-            }//if (moduleLength!= 9 && s.Length == counterRunes.Length)
+            }//if (moduleLength!= 9 && s.Length == runWidths.Length)
 
             return s.ToString();
         }

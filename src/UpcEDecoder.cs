@@ -208,7 +208,7 @@ using Neodynamic.SDK.BarcodeReader;
                 return null;
             }
 						
-			List<int> counterRunes = new List<int>();
+			List<int> runWidths = new List<int>();
             string charBlockCurEncoded = null;
 
             StringBuilder charInstr = new StringBuilder();
@@ -216,15 +216,15 @@ using Neodynamic.SDK.BarcodeReader;
             int nextStart = start;
 
             //leftStart
-			counterRunes.Add(scanLine.Runs()[nextStart].width);
+			runWidths.Add(scanLine.Runs()[nextStart].width);
 			nextStart++;
-			counterRunes.Add(scanLine.Runs()[nextStart].width);
+			runWidths.Add(scanLine.Runs()[nextStart].width);
             nextStart++;
-            counterRunes.Add(scanLine.Runs()[nextStart].width);
+            runWidths.Add(scanLine.Runs()[nextStart].width);
             nextStart++;
 
 
-            charBlockCurEncoded = _demodulizeCharBlock(counterRunes.ToArray());
+            charBlockCurEncoded = _demodulizeCharBlock(runWidths.ToArray());
 
             // The start guard must demodulate as the 3-run guard marker, otherwise there is no
             // symbol at this position.
@@ -233,7 +233,7 @@ using Neodynamic.SDK.BarcodeReader;
                 return null;
             }
 
-            counterRunes.Clear();
+            runWidths.Clear();
 
             for (int i = 1; i <= 6; i++)
             {
@@ -256,25 +256,25 @@ using Neodynamic.SDK.BarcodeReader;
 					return null;
 				}
 
-                counterRunes.Clear();
+                runWidths.Clear();
 			}
 
 
             //rightStart
-			counterRunes.Add(scanLine.Runs()[nextStart].width);
+			runWidths.Add(scanLine.Runs()[nextStart].width);
 			nextStart++;
-			counterRunes.Add(scanLine.Runs()[nextStart].width);
+			runWidths.Add(scanLine.Runs()[nextStart].width);
 			nextStart++;
-			counterRunes.Add(scanLine.Runs()[nextStart].width);
+			runWidths.Add(scanLine.Runs()[nextStart].width);
 			nextStart++;
-            counterRunes.Add(scanLine.Runs()[nextStart].width);
+            runWidths.Add(scanLine.Runs()[nextStart].width);
             nextStart++;
-            counterRunes.Add(scanLine.Runs()[nextStart].width);
+            runWidths.Add(scanLine.Runs()[nextStart].width);
             nextStart++;
-            counterRunes.Add(scanLine.Runs()[nextStart].width);
+            runWidths.Add(scanLine.Runs()[nextStart].width);
             nextStart++;
 
-            charBlockCurEncoded = _demodulizeCharBlock(counterRunes.ToArray());
+            charBlockCurEncoded = _demodulizeCharBlock(runWidths.ToArray());
 
             // The UPC-E end guard is six runs, which the demodulator reports as the 6-run guard
             // marker.
@@ -283,7 +283,7 @@ using Neodynamic.SDK.BarcodeReader;
                 return null;
             }
 
-            counterRunes.Clear();
+            runWidths.Clear();
 
             startResult = nextStart;
 
@@ -296,28 +296,28 @@ using Neodynamic.SDK.BarcodeReader;
         /// digit blocks are handled; a guard whose rounded total is small enough collapses to its
         /// fixed marker string.
         /// </summary>
-        private string _demodulizeCharBlock(int[] counterRunes)
+        private string _demodulizeCharBlock(int[] runWidths)
         {
 			int modulesLength = 0;
-			int countCounterRunes = counterRunes.Length;
-			bool is3or6Modules = countCounterRunes == 3 || countCounterRunes == 6;
+			int runCount = runWidths.Length;
+			bool is3or6Modules = runCount == 3 || runCount == 6;
 
-            for (int i = 0; i < countCounterRunes; i++)
+            for (int i = 0; i < runCount; i++)
             {
-                modulesLength += counterRunes[i];
+                modulesLength += runWidths[i];
             }
 
 			decimal unit = 0;
 
 			// Exact widths of one module per run (or 7 modules over 4 runs) already equal the
 			// module counts, so the unit is 1.
-			if ((modulesLength == 3 && countCounterRunes == 3) || (modulesLength == 6 && countCounterRunes == 6) || (modulesLength == 7 && countCounterRunes == 4))
+			if ((modulesLength == 3 && runCount == 3) || (modulesLength == 6 && runCount == 6) || (modulesLength == 7 && runCount == 4))
 			{
 				unit = 1;
 			}
 			else if (is3or6Modules)
 			{
-				unit = (decimal)modulesLength / countCounterRunes;
+				unit = (decimal)modulesLength / runCount;
 			}
 			else
 			{
@@ -329,9 +329,9 @@ using Neodynamic.SDK.BarcodeReader;
             StringBuilder s = new StringBuilder();
             int nn = 0;
 
-            for (int i = 0; i < countCounterRunes; i++)
+            for (int i = 0; i < runCount; i++)
             {
-                nn = (int)NumberUtil.RoundToDecimals((decimal)counterRunes[i] / unit, 0);
+                nn = (int)NumberUtil.RoundToDecimals((decimal)runWidths[i] / unit, 0);
 
                 // A run rounding to zero modules still occupies at least one.
                 if (nn == 0)
@@ -343,21 +343,21 @@ using Neodynamic.SDK.BarcodeReader;
             }
 
 			modulesLength = 0;
-            countCounterRunes = s.Length;
+            runCount = s.Length;
 
-			for (int i = 0; i < countCounterRunes; i++)
+			for (int i = 0; i < runCount; i++)
 			{
 				modulesLength += (byte)s[i] - 48;
 			}
 
 			if (is3or6Modules)
 			{
-				if (counterRunes.Length == 3 && modulesLength <= 6)
+				if (runWidths.Length == 3 && modulesLength <= 6)
 				{
                     return "111111";
 				}
 				
-				if (counterRunes.Length == 6 && modulesLength <= 12)
+				if (runWidths.Length == 6 && modulesLength <= 12)
 				{
                     return "161111";
 				}
@@ -367,7 +367,7 @@ using Neodynamic.SDK.BarcodeReader;
 				// A 4-run block that rounds to 8 modules instead of 7 is corrected by shrinking by
 				// one the element that was further from its rounded value, to restore the 7-module
 				// total.
-				if (counterRunes.Length == 4 && modulesLength == 8)
+				if (runWidths.Length == 4 && modulesLength == 8)
 				{
 					int positionOf2 = TextSearch.IndexOfChar(s, '2');
 					int positionOf3 = TextSearch.IndexOfChar(s, '3');
@@ -375,8 +375,8 @@ using Neodynamic.SDK.BarcodeReader;
 
 					if (positionOf2 > -1 && positionOf4 > -1)
 					{
-						decimal diff2 = (decimal)counterRunes[positionOf2] / unit - 2;
-						decimal diff4 = (decimal)counterRunes[positionOf4] / unit - 4;
+						decimal diff2 = (decimal)runWidths[positionOf2] / unit - 2;
+						decimal diff4 = (decimal)runWidths[positionOf4] / unit - 4;
 
 						if (diff2 < 0)
 							diff2 *= -1;
@@ -395,8 +395,8 @@ using Neodynamic.SDK.BarcodeReader;
 					}
 					else if (positionOf2 > -1 && positionOf3 > -1)
 					{
-						decimal diff2 = (decimal)counterRunes[positionOf2] / unit - 2;
-						decimal diff3 = (decimal)counterRunes[positionOf3] / unit - 3;
+						decimal diff2 = (decimal)runWidths[positionOf2] / unit - 2;
+						decimal diff3 = (decimal)runWidths[positionOf3] / unit - 3;
 
 						if (diff2 < 0)
 							diff2 *= -1;
@@ -424,14 +424,14 @@ using Neodynamic.SDK.BarcodeReader;
 		
 		private string _readDigitPattern(ref ScanLine scanLine, int start)
         {
-			int[] counterRunes = new int[4];
+			int[] runWidths = new int[4];
 
 			for (int i = 0; i < 4; i++)
 			{
-				counterRunes[i] = scanLine.Runs()[start + i].width;
+				runWidths[i] = scanLine.Runs()[start + i].width;
 			}
 
-            return _demodulizeCharBlock(counterRunes);
+            return _demodulizeCharBlock(runWidths);
         }
 
         /// <summary>
