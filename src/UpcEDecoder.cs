@@ -440,32 +440,32 @@ using Neodynamic.SDK.BarcodeReader;
         /// </summary>
         private char _getCheckSumCharacter(string s)
         {
-            int iCheckSum = 0;
-            int iDoubleSum = 0;
-            bool bDoubleDigix = true;
+            int evenSum = 0;
+            int oddSum = 0;
+            bool isOdd = true;
 
             for (int i = s.Length - 1; i >= 0; i--)
             {
-                if (bDoubleDigix)
+                if (isOdd)
                 {
-                    iDoubleSum += (byte)s[i] - 48;
+                    oddSum += (byte)s[i] - 48;
                 }
                 else
                 {
-                    iCheckSum += (byte)s[i] - 48;
+                    evenSum += (byte)s[i] - 48;
                 }
 
-                bDoubleDigix = !bDoubleDigix;
+                isOdd = !isOdd;
             }
 
-            int iCalcChecksCharsResult = iDoubleSum * 3 + iCheckSum;
-            int j = iCalcChecksCharsResult % 10;
-            if (j != 0)
+            int sum = oddSum * 3 + evenSum;
+            int checkDigit = sum % 10;
+            if (checkDigit != 0)
             {
-                j = 10 - j;
+                checkDigit = 10 - checkDigit;
             }
 
-            return (char)(48 + j);
+            return (char)(48 + checkDigit);
         }
 
         /// <summary>
