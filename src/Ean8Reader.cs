@@ -27,7 +27,6 @@ sealed class Ean8Reader : BarcodeDecoder {
         System.Int32 position = 0;
         System.String text = null;
         System.Int32 endPosition = 0;
-        System.Boolean found = false;
         System.Byte direction = 1;
         System.Int32 directionCount = directions.Length;
         if (directionCount == 1) {
@@ -50,11 +49,10 @@ sealed class Ean8Reader : BarcodeDecoder {
             } else {
                 text = ReadSymbol(ref scanLine, position, out endPosition);
                 if (text != null && text.Length == 8 && ComputeCheckDigit(text.Substring(0, 7)) == text[7]) {
-                    found = true;
                     if (!transmitChecksum) {
                         text = text.Substring(0, 7);
                     }
-                    if (found && !discardResults) {
+                    if (!discardResults) {
                         results.Add(text);
                         position = endPosition;
                         continue;
