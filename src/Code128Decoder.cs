@@ -316,22 +316,22 @@ internal sealed class Code128Decoder : BarcodeDecoder
         // The total width of the six runs is taken as 11 modules.
         int sumall = p0 + sum2 + sum4 + p[5];
 
-        sum1 = ComputeLine(sum1, sumall);
+        sum1 = ComputePairModules(sum1, sumall);
         if (sum1 == -1)
         {
             return -1;
         }
-        sum2 = ComputeLine(sum2, sumall);
+        sum2 = ComputePairModules(sum2, sumall);
         if (sum2 == -1)
         {
             return -1;
         }
-        sum3 = ComputeLine(sum3, sumall);
+        sum3 = ComputePairModules(sum3, sumall);
         if (sum3 == -1)
         {
             return -1;
         }
-        sum4 = ComputeLine(sum4, sumall);
+        sum4 = ComputePairModules(sum4, sumall);
         if (sum4 == -1)
         {
             return -1;
@@ -361,7 +361,7 @@ internal sealed class Code128Decoder : BarcodeDecoder
         }
     }
 
-    int ComputeLine(int sum, double sumw)
+    int ComputePairModules(int sum, double sumw)
     {
 
         // A pair width is rounded to 2 to 7 modules; for a total of 22 pixels a pair of 6 pixels
